@@ -4,13 +4,11 @@ using System.Text;
 using System.Xml;
 using System.Configuration;
 using Node.Core.Document;
-using Node.Core.Biz.Interfaces;
 using Node.Core.Biz.Interfaces.Logging;
 using Node.Core.Biz.Objects;
 using Node.Core.Biz.Manageable.Parameters;
 using Node.Core.API;
 using Node.DEAdapter.DB;
-using Node.DEAdapter.NodeBase.Document;
 using Node.DEAdapter.NodeBase.XML;
 using Node.DEAdapter.NodeBase.Data.Log;
 

@@ -3,7 +3,6 @@ using System.Data;
 using System.Web;
 using System.IO;
 using System.Xml;
-using Node.Core.Log;
 using Node.DEAdapter.DB;
 using Node.DEAdapter.Xml;
 using Node.DEAdapter.Data;

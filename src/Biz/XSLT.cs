@@ -1,7 +1,6 @@
 using System.Data;
 using System.Web;
 using System.Xml.Xsl;
-using Node.Core.Log;
 
 using Node.DEAdapter.Data;
 using Node.DEAdapter.DB;

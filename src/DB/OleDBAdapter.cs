@@ -5,7 +5,6 @@ using System.Collections;
 using System.Data;
 using System.Data.OleDb;
 
-using Node.Core.Exception;
 
 namespace Node.DEAdapter.DB
 {

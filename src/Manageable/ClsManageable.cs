@@ -4,8 +4,6 @@ using System.Collections;
 using System.Web;
 using System.Web.SessionState;
 using System.Security.Principal;
-using Node.Core;
-using Node.Core.Exception;
 
 
 namespace Node.DEAdapter.Manageable

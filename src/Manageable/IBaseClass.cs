@@ -1,4 +1,3 @@
-using Node.DEAdapter.Utilities;
 namespace Node.DEAdapter.Manageable
 {
 	public interface IBaseClass

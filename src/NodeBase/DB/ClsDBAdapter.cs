@@ -9,7 +9,7 @@ namespace Node.DEAdapter.NodeBase.DB
     /// <summary>
     /// 这是一个数据库工厂类
     /// </summary>
-    public class ClsDBAdapter : ClsManageable
+    public class ClsDBAdapter : Node.DEAdapter.NodeBase.Manageable.ClsManageable
     {
         /// <summary>
         /// The constructor is private and every member is static, so this instance is never used by

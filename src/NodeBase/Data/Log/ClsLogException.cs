@@ -6,7 +6,6 @@ using System.Collections;
 
 using Node.DEAdapter.NodeBase.Manageable;
 using Node.DEAdapter.NodeBase.DB;
-using Node.DEAdapter.NodeBase.Data.FMD;
 using Node.DEAdapter.Manageable;
 
 namespace Node.DEAdapter.NodeBase.Data.Log
@@ -14,7 +13,7 @@ namespace Node.DEAdapter.NodeBase.Data.Log
 	/// <summary>
 	/// ClsLogException 记录系统异常。
 	/// </summary>
-	public class ClsLogException:ClsManageable
+	public class ClsLogException:Node.DEAdapter.NodeBase.Manageable.ClsManageable
 	{
 		public ClsLogException()
 		{ }		
