@@ -47,10 +47,8 @@ namespace SqlServerStandIn
 
 		public SqliteEngine(string folder, string database)
 		{
-			connection = new SqliteConnection("Data Source=" + FileOf(folder, database));
+			connection = new SqliteConnection("Data Source=" + FileOf(folder, database) + ";Journal Mode=WAL;Default Timeout=30");
 			connection.Open();
-			Run("PRAGMA journal_mode=WAL");
-			Run("PRAGMA busy_timeout=30000");
 			Run("CREATE TABLE IF NOT EXISTS __proc (name TEXT PRIMARY KEY COLLATE NOCASE, params TEXT, body TEXT)");
 		}
 

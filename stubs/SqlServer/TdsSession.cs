@@ -48,11 +48,10 @@ namespace SqlServerStandIn
 					Handle(type, message);
 				}
 			}
-			catch (IOException)
+			catch (Exception e)
 			{
-			}
-			catch (SocketException)
-			{
+				if (!(e is IOException) && Environment.GetEnvironmentVariable("SQLSERVER_STANDIN_TRACE") != null)
+					Console.Error.WriteLine(e);
 			}
 			finally
 			{
