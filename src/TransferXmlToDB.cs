@@ -527,7 +527,7 @@ namespace Node.DEAdapter
 								}
 								// String columns are cut to the column size, and 9999 means no
 								// limit. For example, with size 10, text of 12 characters keeps
-								// its first 9. For other column types, blank text leaves the
+								// its first 10. For other column types, blank text leaves the
 								// column unset, because it cannot be converted.
 								if ( dataRow[i].Table.Columns[columnName].DataType
 									== System.Type.GetType("System.String" ) )
@@ -535,7 +535,7 @@ namespace Node.DEAdapter
 									size = DBA.getColumnSize( tableMatadata, columnName );
 
 									if (( size != 9999 ) && ( fieldChildNode.InnerText.Length > size))
-										dataRow[i][columnName]= fieldChildNode.InnerText.Substring( 0, size-1 );
+										dataRow[i][columnName]= fieldChildNode.InnerText.Substring( 0, size );
 									else
 										dataRow[i][columnName] = fieldChildNode.InnerText;
 								}

@@ -247,6 +247,9 @@ namespace Node.DEAdapter.DB
 			bool isOk = false;
 			try
 			{
+				// A reader left open by GetSchemaTable would make the rollback fail.
+				if (dataReader != null && !dataReader.IsClosed)
+					dataReader.Close();
 				if (transaction != null)
 					transaction.Rollback();
 				isOk = true;
