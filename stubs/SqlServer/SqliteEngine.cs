@@ -130,6 +130,7 @@ namespace SqlServerStandIn
 			}
 			// SqlClient appends the SET that ends browse or format-only mode without a semicolon.
 			batch = Regex.Replace(batch, @"\bSET\s+(FMTONLY|NO_BROWSETABLE)\s+(ON|OFF)\b", ";$0;", RegexOptions.IgnoreCase);
+			bool executed = false;
 			foreach (string statement in SplitStatements(batch))
 			{
 				Match set = Regex.Match(statement, @"^\s*set\s+(\w+)\s+(\w+)\s*$", RegexOptions.IgnoreCase);
@@ -144,6 +145,15 @@ namespace SqlServerStandIn
 					continue;
 				}
 				results.Add(ExecuteStatement(Translate(statement), parameters));
+				executed = true;
+			}
+			// SqlClient sends the options of a parameterized command in a batch of their own
+			// before it, and need not send the batch that turns them off: they hold until a
+			// request has run statements.
+			if (executed)
+			{
+				FmtOnly = false;
+				Browse = false;
 			}
 		}
 
