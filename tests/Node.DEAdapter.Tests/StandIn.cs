@@ -49,7 +49,7 @@ namespace Node.DEAdapter.Tests
 		{
 			return "<system><dbType value=\"MSSQL\" status=\"A\" purpose=\"Node\">"
 				+ "<connStr key=\"Server\" value=\"127.0.0.1," + port + "\"/><connStr key=\"Database\" value=\"NODE\"/>"
-				+ "<connStr key=\"User ID\" value=\"sa\"/><connStr key=\"Password\" value=\"sa\"/><connStr key=\"Encrypt\" value=\"false\"/>"
+				+ "<connStr key=\"User ID\" value=\"sa\"/><connStr key=\"Password\" value=\"sa\"/><connStr key=\"Encrypt\" value=\"false\"/><connStr key=\"Connect Timeout\" value=\"2\"/>"
 				+ "</dbType></system>";
 		}
 

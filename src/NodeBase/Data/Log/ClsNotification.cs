@@ -53,9 +53,9 @@ namespace Node.DEAdapter.NodeBase.Data.Log
 				nRow["vchDocType"] = docType;			
 				nRow["vchDocContent"] = docContent;
 
-                // The whole DataSet is saved through the Node database. The row added above is the
-                // only one it holds when the fetch returned no rows.
-                if (!xBaseDB.EftUpdateDataSet(Phrase.ClsPhrase.dbNode, xDataSet))
+                // The table is saved through the command stored under its name by the fetch above.
+                // The row added above is the only one it holds when the fetch returned no rows.
+                if (!xBaseDB.EftUpdateDataSet("tblNodeNotification", xDataSet))
 					throw(new Exception("Database update did not complete successfully."));
 				return (true);
 			}
