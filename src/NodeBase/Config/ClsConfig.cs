@@ -199,6 +199,7 @@ namespace Node.DEAdapter.NodeBase.Config
 		public bool EftInit(String fileName)
 		{	
 			bool retFlag = true;
+			this.fromDB = false;
 			try
 			{
 				// Connection strings are parsed immediately on load because the DB-backed path and
