@@ -893,6 +893,8 @@ namespace Node.DEAdapter.DB
 				SqlCommand cmd = new SqlCommand(command,connection);
 				foreach (Parameter p in parameters)
 					cmd.Parameters.Add(p.ConvertToSqlParameter());
+				if(bInTranscation)
+					cmd.Transaction = transaction;
 				dataAdapter = new SqlDataAdapter(cmd);
 				dataAdapter.Fill(dataTable);
 				result = true;

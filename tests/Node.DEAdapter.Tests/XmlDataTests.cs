@@ -1,0 +1,121 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Xml;
+using Node.DEAdapter.NodeBase.XML;
+using Xunit;
+
+namespace Node.DEAdapter.Tests
+{
+	/// <summary>
+	/// XML composed from the database and XML populated into it through mapping scripts.
+	/// </summary>
+	public class XmlDataTests : IDisposable
+	{
+		private StandIn db = new StandIn();
+
+		public void Dispose()
+		{
+			db.Dispose();
+		}
+
+		private string Mapping(string name)
+		{
+			return File.ReadAllText(Path.Combine(StandIn.Base, "Data", "Mapping", name)).Replace("@connection@", db.ConnectionString("TRI"));
+		}
+
+		private static XmlDocument Document(string name)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.Load(Path.Combine(StandIn.Base, "Data", "Mapping", name));
+			return doc;
+		}
+
+		[Fact]
+		public void ComposerRepeatsElementsPerRowAndDropsWhatHasNoData()
+		{
+			db.Scalar("TRI", "insert into SYS_FACILITY (FACILITY_KEY, FACILITY_SITE_NAME, CITY_NAME, STATE_CODE) values (1, 'Plant A', 'Chicago', 'IL')");
+			db.Scalar("TRI", "insert into SYS_FACILITY (FACILITY_KEY, FACILITY_SITE_NAME, CITY_NAME, STATE_CODE) values (2, 'Plant B', 'Peoria', 'IL')");
+			db.Scalar("TRI", "insert into SYS_FACILITY (FACILITY_KEY, FACILITY_SITE_NAME, CITY_NAME, STATE_CODE) values (3, 'Plant C', 'Gary', 'IN')");
+			db.Scalar("TRI", "insert into SYS_REPORT (REPORT_KEY, FACILITY_KEY, CHEMICAL_NAME) values (1, 1, 'Benzene')");
+			db.Scalar("TRI", "insert into SYS_REPORT (REPORT_KEY, FACILITY_KEY, CHEMICAL_NAME) values (2, 1, 'Lead')");
+
+			XmlDocument result = new XmlDocument();
+			result.LoadXml(new XmlDataComposer(Mapping("FacilityComposer.xml"), Document("FacilityTemplate.xml")).Generate());
+			XmlNamespaceManager ns = new XmlNamespaceManager(result.NameTable);
+			ns.AddNamespace("f", "urn:facility");
+			XmlNodeList facilities = result.SelectNodes("/f:Facilities/f:Facility", ns);
+			Assert.Equal(2, facilities.Count);
+			Assert.Equal("Plant A", facilities[0].SelectSingleNode("f:Name", ns).InnerText);
+			Assert.Equal("1", facilities[0].SelectSingleNode("f:Number", ns).InnerText);
+			Assert.Equal("City", facilities[0].SelectSingleNode("f:Kind", ns).InnerText);
+			Assert.Null(facilities[0].SelectSingleNode("f:Town", ns));
+			Assert.Equal("Benzene,Lead", facilities[0].SelectNodes("f:Report/f:Chemical", ns)[0].InnerText + "," + facilities[0].SelectNodes("f:Report/f:Chemical", ns)[1].InnerText);
+			Assert.Equal("Plant B", facilities[1].SelectSingleNode("f:Name", ns).InnerText);
+			Assert.Equal("Peoria", facilities[1].SelectSingleNode("f:Town", ns).InnerText);
+			Assert.Null(facilities[1].SelectSingleNode("f:Kind", ns));
+			Assert.Null(facilities[1].SelectSingleNode("f:Report", ns));
+		}
+
+		[Fact]
+		public void ComposerNeedsItsDataSourceType()
+		{
+			string mapping = Mapping("FacilityComposer.xml").Replace(" providerName=\"System.Data.SqlClient\"", "");
+			Exception e = Assert.ThrowsAny<Exception>(() => new XmlDataComposer(mapping, Document("FacilityTemplate.xml")).Generate());
+			Assert.Equal("DataSource Type is Not Specified", e.Message);
+		}
+
+		private void Identities()
+		{
+			db.Scalar("TRI", "create table PK_IDENTITY (TABLE_NAME varchar(50) NOT NULL, COLUMN_NAME varchar(50) NOT NULL, LAST_USED int, PRIMARY KEY (TABLE_NAME, COLUMN_NAME))");
+			db.Scalar("TRI", "insert into PK_IDENTITY values ('SYS_FACILITY', 'FACILITY_KEY', 10)");
+			db.Scalar("TRI", "insert into PK_IDENTITY values ('SYS_REPORT', 'REPORT_KEY', 20)");
+		}
+
+		[Fact]
+		public void PopulatorInsertsRowsWithNewKeys()
+		{
+			Identities();
+			XmlDataPopulator populator = new XmlDataPopulator(Mapping("FacilityPopulator.xml"), Document("FacilityInstance.xml"));
+			Assert.Equal(populator.SUCCESS, populator.Convert());
+
+			DataTable facilities = db.Query("TRI", "select * from SYS_FACILITY order by FACILITY_KEY");
+			Assert.Equal(2, facilities.Rows.Count);
+			Assert.Equal(11, facilities.Rows[0]["FACILITY_KEY"]);
+			Assert.Equal("Riverside ", facilities.Rows[0]["FACILITY_SITE_NAME"]);
+			Assert.Equal("A", facilities.Rows[0]["STATE_CODE"]);
+			Assert.Equal(12, facilities.Rows[1]["FACILITY_KEY"]);
+			Assert.Equal("I", facilities.Rows[1]["STATE_CODE"]);
+			DataTable reports = db.Query("TRI", "select * from SYS_REPORT order by REPORT_KEY");
+			Assert.Equal(2, reports.Rows.Count);
+			Assert.Equal(21, reports.Rows[0]["REPORT_KEY"]);
+			Assert.Equal(11, reports.Rows[1]["FACILITY_KEY"]);
+			Assert.Equal("Lead", reports.Rows[1]["CHEMICAL_NAME"]);
+			Assert.Equal(12, db.Scalar("TRI", "select LAST_USED from PK_IDENTITY where TABLE_NAME = 'SYS_FACILITY'"));
+		}
+
+		[Fact]
+		public void PopulatorUpdatesAnExistingRow()
+		{
+			Identities();
+			db.Scalar("TRI", "insert into SYS_FACILITY (FACILITY_KEY, FACILITY_IDENTIFIER, FACILITY_SITE_NAME, STATE_CODE) values (5, 'F-2', 'Old Name', 'A')");
+			XmlDocument instance = Document("FacilityInstance.xml");
+			instance.DocumentElement.RemoveChild(instance.DocumentElement.FirstChild);
+			XmlDataPopulator populator = new XmlDataPopulator(Mapping("FacilityPopulator.xml"), instance);
+			Assert.Equal(populator.SUCCESS, populator.Convert());
+			DataTable facilities = db.Query("TRI", "select * from SYS_FACILITY");
+			Assert.Equal(1, facilities.Rows.Count);
+			Assert.Equal("Hill Mill", facilities.Rows[0]["FACILITY_SITE_NAME"]);
+			Assert.Equal("I", facilities.Rows[0]["STATE_CODE"]);
+			Assert.Equal(10, db.Scalar("TRI", "select LAST_USED from PK_IDENTITY where TABLE_NAME = 'SYS_FACILITY'"));
+		}
+
+		[Fact]
+		public void PopulatorReportsAMissingDataSourceValue()
+		{
+			string mapping = Mapping("FacilityPopulator.xml").Replace("<Value>" + db.ConnectionString("TRI") + "</Value>", "");
+			string result = new XmlDataPopulator(mapping, Document("FacilityInstance.xml")).Convert();
+			Assert.NotEqual("SUCCESS", result);
+		}
+	}
+}
