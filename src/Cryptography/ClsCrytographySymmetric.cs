@@ -85,7 +85,7 @@ namespace Node.DEAdapter.Cryptography
             //CryptoStream can't be read or seek while write,so we add memorystream between them.
             byte[] bKey = GetLegalKey(Key);
             mobjCryptoService.Key = bKey;
-            mobjCryptoService.IV = bKey;
+            mobjCryptoService.IV = GetLegalIV(bKey);
             ICryptoTransform encryptor = mobjCryptoService.CreateEncryptor();
             CryptoStream cs = new CryptoStream(stream, encryptor, CryptoStreamMode.Write);
             cs.Write(buffer, 0, buffer.Length);
@@ -125,7 +125,7 @@ namespace Node.DEAdapter.Cryptography
 
             byte[] bKey = GetLegalKey(Key);
             mobjCryptoService.Key = bKey;
-            mobjCryptoService.IV = bKey;
+            mobjCryptoService.IV = GetLegalIV(bKey);
             ICryptoTransform encryptor = mobjCryptoService.CreateDecryptor();
             CryptoStream decStream = new CryptoStream(stream, encryptor, CryptoStreamMode.Read);
 
@@ -150,17 +150,31 @@ namespace Node.DEAdapter.Cryptography
             {
                 int moreSize = 0;
                 int keySize = mobjCryptoService.LegalKeySizes[0].MinSize;
-                while (Key.Length * 8 > keySize)
+                // The size grows by the legal step up to the largest legal size, where a longer
+                // key is cut.
+                while (Key.Length * 8 > keySize && keySize < mobjCryptoService.LegalKeySizes[0].MaxSize)
                 {
                     moreSize = keySize;
                     keySize += mobjCryptoService.LegalKeySizes[0].SkipSize;
                 }
-                sTemp = Key.PadRight(keySize / 8, ' ');
+                sTemp = Key.PadRight(keySize / 8, ' ').Substring(0, keySize / 8);
             }
             else
                 sTemp = Key;
 
             return Encoding.ASCII.GetBytes(sTemp);
+        }
+
+        /// <summary>
+        /// The IV is the start of the key, one block long
+        /// </summary>
+        /// <param name="bKey">legal key</param>
+        /// <returns>Byte array</returns>
+        private byte[] GetLegalIV(byte[] bKey)
+        {
+            byte[] bIV = new byte[mobjCryptoService.BlockSize / 8];
+            Array.Copy(bKey, bIV, Math.Min(bKey.Length, bIV.Length));
+            return bIV;
         }
 
         /// <summary>
