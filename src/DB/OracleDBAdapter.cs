@@ -307,17 +307,7 @@ namespace Node.DEAdapter.DB
 		/// </summary>
 		public bool GetDataSet(string tableName, string command, ArrayList parameters, DataSet dataSet)
 		{
-			try
-			{
-				OpenConnection(tableName, CreateCommand(command, parameters));
-				dataAdapter.Fill(dataSet, tableName);
-			}
-			finally
-			{
-				if (!bKeepConnection)
-					Close();
-			}
-			return true;
+			return Adapt(tableName, CreateCommand(command, parameters), dataSet, false);
 		}
 
 		/// <summary>
@@ -348,11 +338,16 @@ namespace Node.DEAdapter.DB
 		}
 
 		/// <summary>
-		/// Writes the table back through the command remembered for tableName.
+		/// Writes the table back through the command remembered for tableName, with its
+		/// parameters.
 		/// </summary>
 		public bool UpdateDataSet(string tableName, DataSet dataSet)
 		{
-			return UpdateDataSet(tableName, GetCommand(tableName), dataSet);
+			OracleCommand command = GetCommand(tableName);
+			Open();
+			command.Connection = connection;
+			command.Transaction = bInTranscation ? transaction : null;
+			return Adapt(tableName, command, dataSet, true);
 		}
 
 		/// <summary>
@@ -369,10 +364,34 @@ namespace Node.DEAdapter.DB
 		/// </summary>
 		public bool UpdateDataSet(string tableName, string command, ArrayList parameters, DataSet dataSet)
 		{
+			return Adapt(tableName, CreateCommand(command, parameters), dataSet, true);
+		}
+
+		/// <summary>
+		/// GetCommand
+		/// </summary>
+		/// <returns>the select command last used for the table</returns>
+		public OracleCommand GetCommand(string tableName)
+		{
+			return (OracleCommand)DBHash[tableName];
+		}
+
+		/// <summary>
+		/// Builds the adapter of the table over the select, with a command builder for the
+		/// insert, update and delete commands, remembers the select for the table, and fills or
+		/// updates the table.
+		/// </summary>
+		private bool Adapt(string tableName, OracleCommand command, DataSet dataSet, bool update)
+		{
 			try
 			{
-				OpenConnection(tableName, CreateCommand(command, parameters));
-				dataAdapter.Update(dataSet, tableName);
+				dataAdapter = new OracleDataAdapter(command);
+				new OracleCommandBuilder(dataAdapter);
+				DBHash[tableName] = command;
+				if (update)
+					dataAdapter.Update(dataSet, tableName);
+				else
+					dataAdapter.Fill(dataSet, tableName);
 			}
 			finally
 			{
@@ -380,26 +399,6 @@ namespace Node.DEAdapter.DB
 					Close();
 			}
 			return true;
-		}
-
-		/// <summary>
-		/// GetCommand
-		/// </summary>
-		/// <returns>the select text last used for the table</returns>
-		public string GetCommand(string tableName)
-		{
-			return (string)DBHash[tableName];
-		}
-
-		/// <summary>
-		/// Builds the adapter of the table over the select, with a command builder, and remembers
-		/// the select text for the table.
-		/// </summary>
-		private void OpenConnection(string tableName, OracleCommand command)
-		{
-			dataAdapter = new OracleDataAdapter(command);
-			new OracleCommandBuilder(dataAdapter);
-			DBHash[tableName] = command.CommandText;
 		}
 		#endregion
 

@@ -111,6 +111,15 @@ namespace Node.DEAdapter.Tests
 		}
 
 		[Fact]
+		public void OracleProviderNameChoosesTheOracleAdapter()
+		{
+			string mapping = Mapping("FacilityPopulator.xml");
+			XmlDataPopulator oracle = new XmlDataPopulator(mapping.Replace("System.Data.SqlClient", "System.Data.OracleClient"), Document("FacilityInstance.xml"));
+			Assert.NotEqual("SUCCESS", oracle.Convert());
+			Assert.IsType<Node.DEAdapter.DB.OracleDBAdapter>(oracle.DB);
+		}
+
+		[Fact]
 		public void PopulatorReportsAMissingDataSourceValue()
 		{
 			string mapping = Mapping("FacilityPopulator.xml").Replace("<Value>" + db.ConnectionString("TRI") + "</Value>", "");
