@@ -48,6 +48,8 @@ namespace Node.DEAdapter.Tests
 			Assert.Equal(1, rows.Rows.Count);
 			Assert.Equal(2, rows.Rows[0]["iSubID"]);
 			Assert.Equal("<a/>", rows.Rows[0]["vchDocContent"]);
+			Unreachable();
+			Assert.False(new ClsNotification().EftInsert("_t2", 1, "http://node", "TRI", "doc.xml", "XML", "<b/>"));
 		}
 
 		[Fact]

@@ -8,7 +8,7 @@ namespace Node.DEAdapter.NodeBase.Data.Log
 	/// <summary>
 	/// Summary description for ClsNotification.
 	/// </summary>
-	public class ClsNotification : ClsManageable
+	public class ClsNotification : Node.DEAdapter.NodeBase.Manageable.ClsManageable
 	{
 		public ClsNotification()
 		{ 
