@@ -21,7 +21,6 @@ namespace SqlServerStandIn
 		public string BaseTable;
 		public string BaseColumn;
 		public bool IsKey;
-		public bool AllowNull = true;
 	}
 
 	/// <summary>
@@ -298,7 +297,6 @@ namespace SqlServerStandIn
 						column.BaseTable = row["BaseTableName"] as string;
 						column.BaseColumn = row["BaseColumnName"] as string;
 						column.IsKey = row["IsKey"] is bool && (bool)row["IsKey"];
-						column.AllowNull = !(row["AllowDBNull"] is bool) || (bool)row["AllowDBNull"];
 						result.Columns[i] = column;
 					}
 					while (!FmtOnly && reader.Read())

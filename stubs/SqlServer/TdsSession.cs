@@ -334,6 +334,8 @@ namespace SqlServerStandIn
 			for (int i = 0; i < columns.Length; i++)
 			{
 				WriteUInt32(0);
+				// Every column goes as nullable and updatable: Mono's SqlClient reads a nullable
+				// type of a column marked not nullable as if it were fixed-length.
 				WriteUInt16(0x01 | 0x08);
 				ColumnType type = types[i];
 				output.WriteByte(type.Type);
