@@ -97,22 +97,7 @@ namespace Node.DEAdapter.DB
 		/// </summary>
 		public bool CommitTransaction()
 		{
-			try
-			{
-				if (transaction != null)
-					transaction.Commit();
-			}
-			catch (Exception ex)
-			{
-				transaction = null;
-				throw ex;
-			}
-			finally
-			{
-				if (!bKeepConnection)
-					Close();
-			}
-			return true;
+			return Finish(true);
 		}
 
 		/// <summary>
@@ -120,9 +105,20 @@ namespace Node.DEAdapter.DB
 		/// </summary>
 		public bool RollBackTransaction()
 		{
+			return Finish(false);
+		}
+
+		/// <summary>
+		/// Commits or rolls back the transaction, if there is one; on failure it is dropped, so a
+		/// retry needs a new BeginTransaction.
+		/// </summary>
+		private bool Finish(bool commit)
+		{
 			try
 			{
-				if (transaction != null)
+				if (transaction != null && commit)
+					transaction.Commit();
+				else if (transaction != null)
 					transaction.Rollback();
 			}
 			catch (Exception ex)
