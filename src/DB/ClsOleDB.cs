@@ -399,7 +399,7 @@ namespace Node.DEAdapter.DB
 				if(bInTranscation)
 					cmd.Transaction = eftTx;
 				foreach(OleDbParameter parm in parameterCollection)
-					cmd.Parameters.Add(parm);
+					cmd.Parameters.Add((OleDbParameter)((ICloneable)parm).Clone());
 
 				return EftCallPorcedureNonReader(cmd);
 			}
@@ -497,7 +497,7 @@ namespace Node.DEAdapter.DB
 					cmd.Transaction = eftTx;
 				cmd.CommandType=CommandType.StoredProcedure;
 				foreach(OleDbParameter parm in parameterCollection)
-					cmd.Parameters.Add(parm);
+					cmd.Parameters.Add((OleDbParameter)((ICloneable)parm).Clone());
 
 				eftSqlDataReader = EftCallPorcedureReader(cmd,keepConnectWhenReaderClose);
 				return 	eftSqlDataReader;
@@ -657,8 +657,8 @@ namespace Node.DEAdapter.DB
 				DataRow[] changedrows = null;
 				DataRow aRow;
 				DataTable aTable;
-				// GetChanges returns copies, so AcceptChanges is never called on the original rows
-				// here.
+				// GetChanges returns copies; AcceptChanges on the original table after writing
+				// keeps a later update from resending these rows.
 				if (dataSet.Tables[tableName].GetChanges(DataRowState.Added)!=null)
 				{
 					changedrows = dataSet.Tables[tableName].GetChanges(DataRowState.Added).Select();
@@ -719,6 +719,7 @@ namespace Node.DEAdapter.DB
 						throw;
 					}
 				}
+				dataSet.Tables[tableName].AcceptChanges();
 			}
 			catch(Exception e)
 			{
@@ -971,12 +972,11 @@ namespace Node.DEAdapter.DB
 				{
 					eftDataAdapter.UpdateCommand.Parameters.Add(new OleDbParameter(priCols[j].ColumnName,DBNull.Value));
 				}
-				// Key conditions are joined with commas, which is valid SQL only for a
-				// single-column key: key=? works, k1=?,k2=? does not.
-				secondSql += priCols[j].ColumnName + "=?,";
+				// Key conditions are joined with " and ".
+				secondSql += priCols[j].ColumnName + "=? and ";
 			}
-			// Removes the trailing comma.
-			secondSql = secondSql.Substring(0,secondSql.Length-1);
+			// Removes the trailing " and ".
+			secondSql = secondSql.Substring(0,secondSql.Length-" and ".Length);
 			return secondSql;
 		}
 		protected string EftGetDeleteCommand(DataRow aRow)
@@ -1007,9 +1007,9 @@ namespace Node.DEAdapter.DB
 				{
 					eftDataAdapter.DeleteCommand.Parameters.Add(new OleDbParameter(priCols[j].ColumnName,DBNull.Value));
 				}
-				seconedSql += priCols[j].ColumnName + "=?,";
+				seconedSql += priCols[j].ColumnName + "=? and ";
 			}
-			seconedSql = seconedSql.Substring(0,seconedSql.Length-1);
+			seconedSql = seconedSql.Substring(0,seconedSql.Length-" and ".Length);
 			return seconedSql;
 		}
 		/// <summary>

@@ -434,7 +434,7 @@ namespace Node.DEAdapter.DB
 				OracleCommand cmd=new OracleCommand(procedureName, eftConn);
 				if(bInTranscation) cmd.Transaction = eftTx;
 				foreach(OracleParameter aParameter in parameterCollection)
-					cmd.Parameters.Add(aParameter);
+					cmd.Parameters.Add((OracleParameter)((ICloneable)aParameter).Clone());
 
 				// On failure the helper returns null, and the finally below still closes the
 				// connection unless it is being kept.
@@ -561,7 +561,7 @@ namespace Node.DEAdapter.DB
 				if(bInTranscation) cmd.Transaction = eftTx;
 				cmd.CommandType = CommandType.StoredProcedure;
 				foreach(OracleParameter aParameter in parameterCollection)
-					cmd.Parameters.Add(aParameter);
+					cmd.Parameters.Add((OracleParameter)((ICloneable)aParameter).Clone());
 				eftDataReader=EftCallProcedureReader(cmd, keepConnectWhenReaderClose);
 			}
 			catch( Exception ex)	

@@ -287,7 +287,7 @@ namespace Node.DEAdapter.DB {
 				SqlCommand dbCommand = new SqlCommand(procedureName, eftConn);
 				if (bInTranscation) dbCommand.Transaction = eftTx;
 				foreach (SqlParameter aParameter in parameterCollection) {
-					dbCommand.Parameters.Add(aParameter);
+					dbCommand.Parameters.Add((SqlParameter)((ICloneable)aParameter).Clone());
 				}
 				return EftCallPorcedureNonReader(dbCommand);
 			}
@@ -362,7 +362,7 @@ namespace Node.DEAdapter.DB {
 				if (bInTranscation) dbCommand.Transaction = eftTx;
 				dbCommand.CommandType = CommandType.StoredProcedure;
 				foreach (SqlParameter aParameter in parameterCollection) {
-					dbCommand.Parameters.Add(aParameter);
+					dbCommand.Parameters.Add((SqlParameter)((ICloneable)aParameter).Clone());
 				}
 				eftSqlDataReader = EftCallPorcedureReader(dbCommand, keepConnectWhenReaderClose);
 				return eftSqlDataReader;

@@ -561,7 +561,7 @@ namespace Node.DEAdapter.DB
 				// connection.
 				OleDbCommand cmd = new OleDbCommand(procedureName,connection);
 				foreach (OleDbParameter parameter in parameterCollection)
-					cmd.Parameters.Add(parameter);
+					cmd.Parameters.Add((OleDbParameter)((ICloneable)parameter).Clone());
 				parameters = CallPorcedureNonQuery(cmd);
 			}
 			catch(Exception ex)
@@ -620,7 +620,7 @@ namespace Node.DEAdapter.DB
 				// Open has already closed any open reader, so this call does nothing more.
 				if (dataReader != null)  dataReader.Close();
 				foreach (OleDbParameter parameter in parameterCollection)
-					cmd.Parameters.Add(parameter);
+					cmd.Parameters.Add((OleDbParameter)((ICloneable)parameter).Clone());
 				// Caller must close the reader; nothing here closes it, even when bKeepConnection
 				// is false.
 				dataReader = CallPorcedureReader(cmd);

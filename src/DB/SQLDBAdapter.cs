@@ -615,11 +615,10 @@ namespace Node.DEAdapter.DB
 			{
 				Open();
 				SqlCommand cmd = new SqlCommand(procedureName,connection);
-				// use foreach instead for, for it exist a problem on foreach situation ,that 
-				// we can not add the same parameter to different command
-				// But it can work for procedure
+				// A parameter belongs to one collection only, so the command gets a copy of each;
+				// the output values are read from the collection returned.
 				foreach (SqlParameter p in parameterCollection)
-					cmd.Parameters.Add(p);
+					cmd.Parameters.Add((SqlParameter)((ICloneable)p).Clone());
 				result = CallPorcedureNonQuery(cmd);
 			}
 			catch(Exception ex)
@@ -693,7 +692,7 @@ namespace Node.DEAdapter.DB
 				// already closed.
 				if(dataReader!=null)dataReader.Close();
 				foreach (SqlParameter p in parameterCollection)
-					cmd.Parameters.Add(p);
+					cmd.Parameters.Add((SqlParameter)((ICloneable)p).Clone());
 				dataReader = CallPorcedureReader(cmd);
 
 			}

@@ -112,12 +112,16 @@ namespace SqlServerStandIn
 
 		/// <summary>
 		/// Runs a batch of T-SQL with the named parameter values; each statement adds its result
-		/// to results.
+		/// to results. SET @x = expression and SELECT @x = expression FROM ... give the parameter
+		/// a value; RETURN n ends the batch and gives n as its return status.
 		/// </summary>
-		public void Execute(string batch, Hashtable parameters, ArrayList results)
+		public int Execute(string batch, Hashtable parameters, ArrayList results)
 		{
 			if (results == null)
 				results = new ArrayList();
+			if (parameters == null)
+				parameters = new Hashtable(StringComparer.OrdinalIgnoreCase);
+			int status = 0;
 			if (Environment.GetEnvironmentVariable("SQLSERVER_STANDIN_TRACE") != null)
 				Console.Error.WriteLine("SQL: " + batch);
 			Match proc = Regex.Match(batch, @"^\s*create\s+proc(?:edure)?\s+([\w\.\[\]]+)(.*?)\bas\b(.*)$",
@@ -125,7 +129,7 @@ namespace SqlServerStandIn
 			if (proc.Success)
 			{
 				CreateProcedure(proc.Groups[1].Value.Trim('[', ']'), proc.Groups[2].Value, proc.Groups[3].Value);
-				return;
+				return status;
 			}
 			// SqlClient appends the SET that ends browse or format-only mode without a semicolon.
 			batch = Regex.Replace(batch, @"\bSET\s+(FMTONLY|NO_BROWSETABLE)\s+(ON|OFF)\b", ";$0;", RegexOptions.IgnoreCase);
@@ -143,8 +147,21 @@ namespace SqlServerStandIn
 						Browse = on;
 					continue;
 				}
-				results.Add(ExecuteStatement(Translate(statement), parameters));
 				executed = true;
+				Match assign = Regex.Match(statement, @"^\s*(?:set|select)\s+(@\w+)\s*=\s*(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+				if (assign.Success)
+				{
+					parameters[assign.Groups[1].Value] = FirstValue(assign.Groups[2].Value, parameters);
+					continue;
+				}
+				Match exit = Regex.Match(statement, @"^\s*return\b(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+				if (exit.Success)
+				{
+					if (exit.Groups[1].Value.Trim().Length > 0)
+						status = Convert.ToInt32(FirstValue(exit.Groups[1].Value, parameters));
+					break;
+				}
+				results.Add(ExecuteStatement(Translate(statement), parameters));
 			}
 			// SqlClient sends the options of a parameterized command in a batch of their own
 			// before it, and need not send the batch that turns them off: they hold until a
@@ -154,12 +171,24 @@ namespace SqlServerStandIn
 				FmtOnly = false;
 				Browse = false;
 			}
+			return status;
 		}
 
 		/// <summary>
-		/// Runs a procedure kept by CREATE PROCEDURE, its parameters bound by name.
+		/// The first value that SELECT gives for an expression, or NULL where it gives no row.
 		/// </summary>
-		public void CallProcedure(string name, Hashtable parameters, ArrayList results)
+		private object FirstValue(string expression, Hashtable parameters)
+		{
+			StatementResult result = ExecuteStatement(Translate("SELECT " + expression), parameters);
+			return result.Rows.Count > 0 ? ((object[])result.Rows[0])[0] : DBNull.Value;
+		}
+
+		/// <summary>
+		/// Runs a procedure kept by CREATE PROCEDURE, its parameters bound by name; parameters
+		/// gets the values that the body gives them, and the return status is returned. In the
+		/// body, a line that begins with SET @, SELECT @ or RETURN begins a statement.
+		/// </summary>
+		public int CallProcedure(string name, Hashtable parameters, ArrayList results)
 		{
 			SqliteCommand cmd = connection.CreateCommand();
 			cmd.CommandText = "SELECT params, body FROM __proc WHERE name = @name";
@@ -181,7 +210,11 @@ namespace SqlServerStandIn
 				values[p] = DBNull.Value;
 			foreach (DictionaryEntry entry in parameters)
 				values[entry.Key] = entry.Value;
-			Execute(body, values, results);
+			body = Regex.Replace(body, @"^\s*(?=(?:set|select)\s+@|return\b)", ";", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+			int status = Execute(body, values, results);
+			foreach (object key in new ArrayList(parameters.Keys))
+				parameters[key] = values[key];
+			return status;
 		}
 
 		private void CreateProcedure(string name, string declaration, string body)

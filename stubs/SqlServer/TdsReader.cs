@@ -13,6 +13,10 @@ namespace SqlServerStandIn
 	{
 		private byte[] data;
 		public int Position;
+		/// <summary>
+		/// The type of the last value read, in the words of a column declaration.
+		/// </summary>
+		public string Declared;
 
 		public TdsReader(byte[] data)
 		{
@@ -76,6 +80,8 @@ namespace SqlServerStandIn
 		public object Value()
 		{
 			byte type = Byte();
+			Declared = type == 0x32 || type == 0x68 ? "bit" : type == 0x3D || type == 0x6F ? "datetime"
+				: type == 0x3E || type == 0x3B || type == 0x6D ? "float" : "bigint";
 			switch (type)
 			{
 				case 0x30: return (long)Byte();
@@ -88,7 +94,13 @@ namespace SqlServerStandIn
 				case 0x3D: return DateTimeValue(8);
 				case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24:
 				{
-					Byte();
+					int max = Byte();
+					if (type == 0x26 && max < 8)
+						Declared = max == 4 ? "int" : max == 2 ? "smallint" : "tinyint";
+					else if (type == 0x6E)
+						Declared = "money";
+					else if (type == 0x24)
+						Declared = "uniqueidentifier";
 					int length = Byte();
 					if (length == 0)
 						return DBNull.Value;
@@ -117,8 +129,9 @@ namespace SqlServerStandIn
 				case 0x6A: case 0x6C:
 				{
 					Byte();
-					Byte();
+					int precision = Byte();
 					int scale = Byte();
+					Declared = "decimal(" + precision + "," + scale + ")";
 					int length = Byte();
 					if (length == 0)
 						return DBNull.Value;
@@ -134,6 +147,7 @@ namespace SqlServerStandIn
 				{
 					int max = UInt16();
 					bool text = type != 0xA5 && type != 0xAD;
+					Declared = (text ? "nvarchar" : "varbinary") + (max == 0xFFFF ? "(max)" : text ? "(4000)" : "(8000)");
 					if (text)
 						Skip(5);
 					byte[] bytes;
@@ -149,6 +163,7 @@ namespace SqlServerStandIn
 				case 0x22: case 0x23: case 0x63:
 				{
 					UInt32();
+					Declared = type == 0x22 ? "image" : "ntext";
 					if (type != 0x22)
 						Skip(5);
 					uint length = UInt32();

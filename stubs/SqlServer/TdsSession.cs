@@ -232,30 +232,30 @@ namespace SqlServerStandIn
 				reader.UInt16();
 				ArrayList names = new ArrayList();
 				ArrayList values = new ArrayList();
+				Hashtable outputs = new Hashtable();
 				while (reader.Position < reader.Length && reader.Peek() != 0x80 && reader.Peek() != 0xFF)
 				{
 					names.Add(reader.UnicodeString(reader.Byte()));
-					reader.Byte();
+					bool byReference = (reader.Byte() & 0x01) != 0;
 					values.Add(reader.Value());
+					if (byReference)
+						outputs[names.Count - 1] = reader.Declared;
 				}
 				ArrayList results = new ArrayList();
-				if (name.ToLowerInvariant() == "sp_executesql")
-				{
-					Hashtable parameters = new Hashtable(StringComparer.OrdinalIgnoreCase);
-					for (int i = 2; i < names.Count; i++)
-						parameters[names[i]] = values[i];
-					engine.Execute((string)values[0], parameters, results);
-				}
-				else
-				{
-					Hashtable parameters = new Hashtable(StringComparer.OrdinalIgnoreCase);
-					for (int i = 0; i < names.Count; i++)
-						parameters[names[i]] = values[i];
-					engine.CallProcedure(name, parameters, results);
-				}
+				bool batch = name.ToLowerInvariant() == "sp_executesql";
+				Hashtable parameters = new Hashtable(StringComparer.OrdinalIgnoreCase);
+				for (int i = batch ? 2 : 0; i < names.Count; i++)
+					parameters[names[i]] = values[i];
+				int status = batch ? engine.Execute((string)values[0], parameters, results)
+					: engine.CallProcedure(name, parameters, results);
 				WriteResults(results, 0xFF);
 				output.WriteByte(0x79);
-				WriteUInt32(0);
+				WriteUInt32((uint)status);
+				for (int i = 0; i < names.Count; i++)
+				{
+					if (outputs.ContainsKey(i))
+						ReturnValue(i, (string)names[i], ColumnType.Of((string)outputs[i], new ArrayList(), 0), parameters[names[i]]);
+				}
 				bool more = reader.Position < reader.Length;
 				if (more)
 					reader.Byte();
@@ -337,25 +337,44 @@ namespace SqlServerStandIn
 				// Every column goes as nullable and updatable: Mono's SqlClient reads a nullable
 				// type of a column marked not nullable as if it were fixed-length.
 				WriteUInt16(0x01 | 0x08);
-				ColumnType type = types[i];
-				output.WriteByte(type.Type);
-				if (type.Type == TypeNVarChar || type.Type == TypeVarBinary)
-				{
-					WriteUInt16(type.Length);
-					if (type.Type == TypeNVarChar)
-						output.Write(Collation, 0, 5);
-				}
-				else
-				{
-					output.WriteByte((byte)type.Length);
-					if (type.Type == TypeDecimal)
-					{
-						output.WriteByte(type.Precision);
-						output.WriteByte(type.Scale);
-					}
-				}
+				TypeInfo(types[i]);
 				WriteBVarChar(columns[i].Name);
 			}
+		}
+
+		private void TypeInfo(ColumnType type)
+		{
+			output.WriteByte(type.Type);
+			if (type.Type == TypeNVarChar || type.Type == TypeVarBinary)
+			{
+				WriteUInt16(type.Length);
+				if (type.Type == TypeNVarChar)
+					output.Write(Collation, 0, 5);
+			}
+			else
+			{
+				output.WriteByte((byte)type.Length);
+				if (type.Type == TypeDecimal)
+				{
+					output.WriteByte(type.Precision);
+					output.WriteByte(type.Scale);
+				}
+			}
+		}
+
+		/// <summary>
+		/// RETURNVALUE: the value that a procedure gives an output parameter.
+		/// </summary>
+		private void ReturnValue(int ordinal, string name, ColumnType type, object value)
+		{
+			output.WriteByte(0xAC);
+			WriteUInt16(ordinal);
+			WriteBVarChar(name);
+			output.WriteByte(0x01);
+			WriteUInt32(0);
+			WriteUInt16(0x01);
+			TypeInfo(type);
+			WriteValue(type, value);
 		}
 
 		/// <summary>

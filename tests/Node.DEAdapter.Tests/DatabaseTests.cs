@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using Node.DEAdapter.Biz;
 using Node.DEAdapter.Data;
 using Node.DEAdapter.DB;
@@ -59,6 +60,18 @@ namespace Node.DEAdapter.Tests
 			DataSet result = adapter.CallProcedureDataSet("spFacilityByState", procedureParameters, new ArrayList(new object[] { "IL" }));
 			Assert.Equal(7, result.Tables[0].Rows[0]["FACILITY_KEY"]);
 
+			db.Scalar("TRI", CountAbove);
+			SQLDBAdapter sql = (SQLDBAdapter)adapter;
+			sql.KeepConnectionAfterExecute(true);
+			sql.Open();
+			for (int above = 6; above <= 7; above++)
+			{
+				SqlParameterCollection collection = sql.CreateParameterCollection();
+				AddCountAbove(collection, above);
+				Assert.Equal(7 - above, sql.CallProcedureNonQuery("spCountAbove", collection)["@N"].Value);
+			}
+			sql.KeepConnectionAfterExecute(false);
+
 			Assert.Contains("SYS_FACILITY", Names(adapter.GetTableList(), "TABLE_NAME"));
 			Assert.DoesNotContain("vFacility", Names(adapter.GetTableList(), "TABLE_NAME"));
 			Assert.Equal(new string[] { "vFacility" }, Names(adapter.GetViewList(), "TABLE_NAME"));
@@ -66,6 +79,16 @@ namespace Node.DEAdapter.Tests
 			Assert.Contains("STATE_CODE", Names(adapter.GetFieldsByTable("SYS_FACILITY"), "ColumnName"));
 			Assert.Equal(1, ((SQLDBAdapter)adapter).GetOneRowTable("SYS_FACILITY").Rows.Count);
 			adapter.Close();
+		}
+
+		private const string CountAbove = "CREATE PROCEDURE spCountAbove @State char(2), @Above int, @N int OUTPUT AS\n"
+			+ "SELECT @N = count(*) FROM SYS_FACILITY WHERE STATE_CODE = @State AND FACILITY_KEY > @Above\nRETURN 0";
+
+		private static void AddCountAbove(SqlParameterCollection collection, int above)
+		{
+			collection.AddWithValue("@State", "IL");
+			collection.AddWithValue("@Above", above);
+			collection.Add("@N", SqlDbType.Int).Direction = ParameterDirection.Output;
 		}
 
 		private static List<string> Names(DataTable table, string column)
@@ -134,6 +157,20 @@ namespace Node.DEAdapter.Tests
 			ds.Tables["seq"].Rows[0]["LAST_USED_NUMBER"] = 6;
 			Assert.True(node.EftUpdateDataSet("seq", ds));
 			Assert.Equal(6, db.Scalar("NODE", "select LAST_USED_NUMBER from SYS_SEQUENCE_NO where TABLE_NAME = 'T'"));
+
+			db.Scalar("TRI", "insert into SYS_FACILITY (FACILITY_KEY, STATE_CODE) values (7, 'IL')");
+			db.Scalar("TRI", CountAbove);
+			ClsSqlDB sqlDB = (ClsSqlDB)ClsDBAdapter.EftGetDB((byte)7, db.ConnectionString("TRI"));
+			sqlDB.EftKeepConnectionAfterExecute(true);
+			sqlDB.EftOpen();
+			for (int above = 6; above <= 7; above++)
+			{
+				SqlParameterCollection collection = sqlDB.EftCreateParameterCollection();
+				AddCountAbove(collection, above);
+				Assert.Equal(7 - above, sqlDB.EftCallProcedureNonQuery("spCountAbove", collection)["@N"].Value);
+			}
+			sqlDB.EftKeepConnectionAfterExecute(false);
+			sqlDB.Close();
 
 			IBaseDB kept = ClsDBAdapter.EftGetDB((byte)7, db.ConnectionString("NODE"));
 			kept.EftKeepConnectionAfterExecute(true);
