@@ -37,11 +37,18 @@ namespace Node.DEAdapter.Tests
 			db.Scalar("TRI", "insert into SYS_FACILITY (FACILITY_KEY, FACILITY_SITE_NAME, CITY_NAME, STATE_CODE) values (1, 'Plant A', 'Chicago', 'IL')");
 			db.Scalar("TRI", "insert into SYS_FACILITY (FACILITY_KEY, FACILITY_SITE_NAME, CITY_NAME, STATE_CODE) values (2, 'Plant B', 'Peoria', 'IL')");
 			db.Scalar("TRI", "insert into SYS_FACILITY (FACILITY_KEY, FACILITY_SITE_NAME, CITY_NAME, STATE_CODE) values (3, 'Plant C', 'Gary', 'IN')");
-			db.Scalar("TRI", "insert into SYS_REPORT (REPORT_KEY, FACILITY_KEY, CHEMICAL_NAME) values (1, 1, 'Benzene')");
+			db.Scalar("TRI", "insert into SYS_FACILITY (FACILITY_KEY, FACILITY_SITE_NAME, CITY_NAME, STATE_CODE, LOCATION_ADDRESS) values (4, 'Plant D', 'Joliet', 'IL', '1 Main St')");
+			db.Scalar("TRI", "insert into SYS_REPORT (REPORT_KEY, FACILITY_KEY, CHEMICAL_NAME, CERTIFICATION_DATE) values (1, 1, 'Benzene', '2024-03-05')");
 			db.Scalar("TRI", "insert into SYS_REPORT (REPORT_KEY, FACILITY_KEY, CHEMICAL_NAME) values (2, 1, 'Lead')");
 
+			// The caller's last key stands over the script's, and a second run gives the same.
+			XmlDataComposer composer = new XmlDataComposer(Mapping("FacilityComposer.xml"), Document("FacilityTemplate.xml"));
+			composer.KeyValues = new System.Collections.Hashtable();
+			composer.KeyValues["last"] = 3;
+			string composed = composer.Generate();
+			Assert.Equal(composed, composer.Generate());
 			XmlDocument result = new XmlDocument();
-			result.LoadXml(new XmlDataComposer(Mapping("FacilityComposer.xml"), Document("FacilityTemplate.xml")).Generate());
+			result.LoadXml(composed);
 			XmlNamespaceManager ns = new XmlNamespaceManager(result.NameTable);
 			ns.AddNamespace("f", "urn:facility");
 			XmlNodeList facilities = result.SelectNodes("/f:Facilities/f:Facility", ns);
@@ -50,9 +57,14 @@ namespace Node.DEAdapter.Tests
 			Assert.Equal("1", facilities[0].SelectSingleNode("f:Number", ns).InnerText);
 			Assert.Equal("City", facilities[0].SelectSingleNode("f:Kind", ns).InnerText);
 			Assert.Null(facilities[0].SelectSingleNode("f:Town", ns));
+			Assert.Null(facilities[0].SelectSingleNode("f:Note", ns));
+			Assert.Equal("first", facilities[0].SelectSingleNode("f:First", ns).InnerText);
 			Assert.Equal("Benzene,Lead", facilities[0].SelectNodes("f:Report/f:Chemical", ns)[0].InnerText + "," + facilities[0].SelectNodes("f:Report/f:Chemical", ns)[1].InnerText);
+			Assert.Equal("2024-03-05,", facilities[0].SelectNodes("f:Report/f:Certified", ns)[0].InnerText + "," + facilities[0].SelectNodes("f:Report/f:Certified", ns)[1].InnerText);
 			Assert.Equal("Plant B", facilities[1].SelectSingleNode("f:Name", ns).InnerText);
 			Assert.Equal("Peoria", facilities[1].SelectSingleNode("f:Town", ns).InnerText);
+			Assert.Equal("no street", facilities[1].SelectSingleNode("f:Note", ns).InnerText);
+			Assert.Null(facilities[1].SelectSingleNode("f:First", ns));
 			Assert.Null(facilities[1].SelectSingleNode("f:Kind", ns));
 			Assert.Null(facilities[1].SelectSingleNode("f:Report", ns));
 		}
@@ -77,12 +89,16 @@ namespace Node.DEAdapter.Tests
 		{
 			Identities();
 			XmlDataPopulator populator = new XmlDataPopulator(Mapping("FacilityPopulator.xml"), Document("FacilityInstance.xml"));
+			System.Collections.Hashtable pairs = new System.Collections.Hashtable();
+			pairs["city"] = "Springfield";
+			populator.KeyValuePairs = pairs;
 			Assert.Equal(populator.SUCCESS, populator.Convert());
 
 			DataTable facilities = db.Query("TRI", "select * from SYS_FACILITY order by FACILITY_KEY");
 			Assert.Equal(2, facilities.Rows.Count);
 			Assert.Equal(11, facilities.Rows[0]["FACILITY_KEY"]);
 			Assert.Equal("Riverside ", facilities.Rows[0]["FACILITY_SITE_NAME"]);
+			Assert.Equal("Springfield", facilities.Rows[1]["CITY_NAME"]);
 			Assert.Equal("A", facilities.Rows[0]["STATE_CODE"]);
 			Assert.Equal(12, facilities.Rows[1]["FACILITY_KEY"]);
 			Assert.Equal("I", facilities.Rows[1]["STATE_CODE"]);
@@ -106,6 +122,7 @@ namespace Node.DEAdapter.Tests
 			DataTable facilities = db.Query("TRI", "select * from SYS_FACILITY");
 			Assert.Equal(1, facilities.Rows.Count);
 			Assert.Equal("Hill Mill", facilities.Rows[0]["FACILITY_SITE_NAME"]);
+			Assert.Equal("Unknown", facilities.Rows[0]["CITY_NAME"]);
 			Assert.Equal("I", facilities.Rows[0]["STATE_CODE"]);
 			Assert.Equal(10, db.Scalar("TRI", "select LAST_USED from PK_IDENTITY where TABLE_NAME = 'SYS_FACILITY'"));
 		}
@@ -124,7 +141,7 @@ namespace Node.DEAdapter.Tests
 		{
 			string mapping = Mapping("FacilityPopulator.xml").Replace("<Value>" + db.ConnectionString("TRI") + "</Value>", "");
 			string result = new XmlDataPopulator(mapping, Document("FacilityInstance.xml")).Convert();
-			Assert.NotEqual("SUCCESS", result);
+			Assert.Equal("No DataSource Value Found", result);
 		}
 	}
 }

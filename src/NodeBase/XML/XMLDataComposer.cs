@@ -141,7 +141,7 @@ namespace Node.DEAdapter.NodeBase.XML
 			foreach(XmlNode key in keys)
 			{
 				XmlAttribute name = key.Attributes["name"];
-				if(name != null)
+				if(name != null && !hash.ContainsKey(name.Value))
 				{
 					hash.Add(name.Value, key.InnerText);
 				}
@@ -498,7 +498,12 @@ namespace Node.DEAdapter.NodeBase.XML
 						if(value != null)
 						{
 							newCommand = newCommand.Replace("@" + key + "@", value); 
+							position2 = position + value.Length - 1;
 						}
+					}
+					else
+					{
+						break;
 					}
 				}
 				else
@@ -647,6 +652,11 @@ namespace Node.DEAdapter.NodeBase.XML
 						switch(type)
 						{
 							case "Date":
+								if(data.Equals(""))
+								{
+									newElem.InnerText = data;
+									break;
+								}
 								DateTime date = DateTime.Parse(data);
 								newElem.InnerText = date.ToString(format);
 								break;
@@ -797,6 +807,11 @@ namespace Node.DEAdapter.NodeBase.XML
 								ParseMapping(child, parent);
 							}
 								break;
+							case "Conditional":
+							{
+								ParseConditional(child, parent, dr, count);
+							}
+								break;
 						}
 					}
 				}
@@ -866,7 +881,8 @@ namespace Node.DEAdapter.NodeBase.XML
 						break;
 					default:
 						results[0] = dr[column.InnerText];
-						results[1] = colValue.Value;
+						if(colValue != null)
+							results[1] = colValue.Value;
 						break;
 				}				
 			}
@@ -972,10 +988,10 @@ namespace Node.DEAdapter.NodeBase.XML
 
 			bool returnval = false;
 
-			// checks based on a value of the data
+			// checks based on a value of the data, compared as text
 			if(val != null && !val.Equals(""))
 			{
-				if(obj.Equals(val))
+				if(obj.ToString().Equals(val))
 					returnval = true;
 			}
 			// check if a data is empty

@@ -74,7 +74,9 @@ namespace Node.DEAdapter.NodeBase.XML
 				XmlDocument mappingDoc = new XmlDocument();
 				mappingDoc.LoadXml(mapper);
 
-				Initialize(mappingDoc);
+				string initialized = Initialize(mappingDoc);
+				if (!initialized.Equals(SUCCESS))
+					return initialized;
 
 				XmlNodeList mappings = mappingDoc.SelectNodes("/MappingScript/Mapping");
 				if (mappings != null && mappings.Count > 0)
@@ -107,7 +109,8 @@ namespace Node.DEAdapter.NodeBase.XML
 		/// <returns>SUCCESS if successful.</returns>
 		private string Initialize(XmlDocument mappingDoc)
 		{
-			instanceKeys = new Hashtable();
+			if (instanceKeys == null)
+				instanceKeys = new Hashtable();
 			dbKeys = new Hashtable();
 			namespaceMgr = new XmlNamespaceManager(xmlInstance.NameTable);
 			string result = "";
@@ -161,7 +164,7 @@ namespace Node.DEAdapter.NodeBase.XML
 			foreach (XmlNode key in keys)
 			{
 				XmlAttribute keyName = key.Attributes["name"];
-				if (keyName != null)
+				if (keyName != null && !instanceKeys.ContainsKey(keyName.Value))
 				{
 					instanceKeys.Add(keyName.Value, key.InnerText);
 				}
@@ -1013,6 +1016,8 @@ namespace Node.DEAdapter.NodeBase.XML
 									break;
 							}
 						}
+						if (foundIf)
+							break;
 					}
 				}
 			}
