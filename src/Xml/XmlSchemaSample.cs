@@ -507,8 +507,8 @@ namespace Node.DEAdapter.Xml
 
 		private void WriteSampleRestrictionValue (XmlSchemaSimpleTypeRestriction schemaType)
 		{
-			// Facets are written one after another, so a restriction with several facets yields
-			// their values joined in a single text node.
+			// The value of one facet is written: the first that gives text, so a restriction with
+			// several facets still yields a single value.
 			foreach (XmlSchemaObject facet in schemaType.Facets)
 			{
 				if (facet is XmlSchemaEnumerationFacet)
@@ -565,7 +565,7 @@ namespace Node.DEAdapter.Xml
 				}
 				else
 					xmlWriter.WriteString (NOT_SUPPORT + facet.ToString());
-				
+				break;
 			}
 		}
 
@@ -616,9 +616,7 @@ namespace Node.DEAdapter.Xml
 
 					right = sample.Substring(index + 5);
 					
-					// When the class ends the pattern, right is empty and Substring(0, 1) throws
-					// ArgumentOutOfRangeException.
-					if(right.Substring(0, 1) == "{")
+					if(right.StartsWith("{"))
 					{
 						// if there is "{x}", x means the count number
 						relo = right.IndexOf("}");
@@ -649,7 +647,7 @@ namespace Node.DEAdapter.Xml
 
 					right = sample.Substring(index + 5);
 					
-					if(right.Substring(0, 1) == "{")
+					if(right.StartsWith("{"))
 					{
 						// if there is "{x}", x means the count number
 						relo = right.IndexOf("}");

@@ -122,8 +122,8 @@ namespace Node.DEAdapter.Xml
 		public static string toXmlDateTime(DateTime dateTime)
 		{
 			string xmlDateTime = "";
-			// Date and time are joined with a space, not the "T" separator.
-			xmlDateTime = toXmlDate(dateTime) + " " + toXmlTime(dateTime);
+			// Date and time are joined with the "T" separator of xs:dateTime.
+			xmlDateTime = toXmlDate(dateTime) + "T" + toXmlTime(dateTime);
 			return xmlDateTime;
 		}
 
@@ -275,12 +275,10 @@ namespace Node.DEAdapter.Xml
 			{
 				System.IO.StringReader strReader = new System.IO.StringReader(xml);
 				XmlTextReader reader = new XmlTextReader(strReader);
-				reader.XmlResolver = null;
 				XmlValidatingReader xValidator = new XmlValidatingReader(reader);
-				xValidator.XmlResolver = null;
 				xValidator.Schemas.Add(schema);
-				// Validates only against the supplied schema, and errors are gathered through the
-				// same handler.
+				// Validates against the supplied schema, and errors are gathered through the same
+				// handler; the readers keep their resolvers, without which the schema goes unused.
 				xValidator.ValidationType = System.Xml.ValidationType.Schema;
 				xValidator.ValidationEventHandler += new ValidationEventHandler(xValidator_ValidationEventHandler);
 				while (xValidator.Read())

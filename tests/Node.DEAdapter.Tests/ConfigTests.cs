@@ -43,7 +43,7 @@ namespace Node.DEAdapter.Tests
 				+ "<proxySetting><proxy url=\"http://proxy\" userID=\"u\"/></proxySetting>"
 				+ "<transactionSetting status=\"A\"><transactiongPrefix value=\"TRI\"/></transactionSetting>"
 				+ "<services><service name=\"NodeWS\" url=\"http://node/ws\"/></services><authenticate name=\"admin\" password=\"pw\" method=\"password\"/>"
-				+ "<serviceType name=\"Query\"><serviceValue value=\"GetFacility\"><serviceParm value=\"State\"/><serviceParm value=\"Year\"/></serviceValue></serviceType>"
+				+ "<serviceType name=\"Query\"><!-- query services --><serviceValue value=\"GetFacility\"><serviceParm value=\"State\"/><serviceParm value=\"Year\"/></serviceValue></serviceType>"
 				+ "<dllSetting status=\"A\"><dllService name=\"TRI\" status=\"A\"><dll name=\"Tri.dll\" class=\"Tri.Process\"/></dllService>"
 				+ "<dllService name=\"Old\" status=\"I\"><dll name=\"Old.dll\" class=\"Old\"/></dllService></dllSetting>"
 				+ "<NodeSetting status=\"A\"><NodeService name=\"Partner\" status=\"A\"><Node name=\"EPA\" url=\"http://epa\"/></NodeService></NodeSetting>"
@@ -104,6 +104,7 @@ namespace Node.DEAdapter.Tests
 			Assert.False(config.EftSaveFileToDB(ClsDBAdapter.EftGetDB("Node"), "system.config", "A", Settings(), "node"));
 
 			string sql = "select content, updated_dttm, config_name, updated_by from tblNodeConfiguration where config_name = 'system.config'";
+			db.Scalar("NODE", "update tblNodeConfiguration set updated_dttm = NULL");
 			Assert.True(config.EftInit(ClsDBAdapter.EftGetDB("Node"), "system.config", sql));
 			Assert.True(config.FromDB());
 			config.EftParseAll();

@@ -54,7 +54,7 @@ namespace Node.DEAdapter.Tests
 			Assert.Equal("&amp;lt;&lt;&quot;&apos;", XmlUtility.replaceByEntityRef("&lt;<\"'"));
 			Assert.Equal("&lt;<\"'", XmlUtility.replaceByCharacter("&amp;lt;&lt;&quot;&apos;"));
 			DateTime t = new DateTime(2008, 3, 7, 7, 5, 9);
-			Assert.Equal("2008-03-07 07:05:09", XmlUtility.toXmlDateTime(t));
+			Assert.Equal("2008-03-07T07:05:09", XmlUtility.toXmlDateTime(t));
 			Assert.Equal("2008-12-17", XmlUtility.toXmlDate(new DateTime(2008, 12, 17)));
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml("<a x='1'><b/></a>");
@@ -64,8 +64,10 @@ namespace Node.DEAdapter.Tests
 			Assert.False(utility.CheckWellFormed("<a>"));
 			Assert.StartsWith("Not a well formed xml instance", utility.ValidateMessage);
 			Assert.True(utility.CheckValidation("<a/>"));
+			Assert.True(utility.CheckValidation("<Root xmlns=\"urn:s\"><Item>1</Item><Name>n</Name></Root>", Schema));
+			Assert.Equal("", utility.ValidateMessage);
 			Assert.False(utility.CheckValidation("<Root xmlns=\"urn:s\"><Item>x</Item><Name>n</Name></Root>", Schema));
-			Assert.NotEqual("", utility.ValidateMessage);
+			Assert.Contains("Item", utility.ValidateMessage);
 		}
 
 		[Fact]
@@ -108,6 +110,17 @@ namespace Node.DEAdapter.Tests
 			XmlSchemaSample empty = new XmlSchemaSample(1);
 			empty.EmptyValue = true;
 			Assert.Equal("0", empty.WriteSample(Schema).DocumentElement.InnerText);
+
+			string restricted = "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:element name=\"R\"><xs:complexType><xs:sequence>"
+				+ "<xs:element name=\"Code\"><xs:simpleType><xs:restriction base=\"xs:string\"><xs:pattern value=\"[A-Z]{2}[0-9]\"/></xs:restriction></xs:simpleType></xs:element>"
+				+ "<xs:element name=\"Unit\"><xs:simpleType><xs:restriction base=\"xs:string\"><xs:pattern value=\"[0-9][A-Z]\"/></xs:restriction></xs:simpleType></xs:element>"
+				+ "<xs:element name=\"Level\"><xs:simpleType><xs:restriction base=\"xs:int\"><xs:minInclusive value=\"1\"/><xs:maxInclusive value=\"5\"/></xs:restriction></xs:simpleType></xs:element>"
+				+ "</xs:sequence></xs:complexType></xs:element></xs:schema>";
+			XmlDocument values = new XmlSchemaSample(1).WriteSample(restricted);
+			Assert.Equal("AA1", values.DocumentElement["Code"].InnerText);
+			Assert.Equal("1A", values.DocumentElement["Unit"].InnerText);
+			Assert.Equal("1", values.DocumentElement["Level"].InnerText);
+			Assert.True(new XmlUtility().CheckValidation(values.OuterXml, restricted));
 		}
 
 		[Fact]
@@ -167,6 +180,14 @@ namespace Node.DEAdapter.Tests
 			Assert.Equal("<a/>", new StreamReader(document.Stream).ReadToEnd());
 			Assert.Equal("<a/>", Encoding.UTF8.GetString(document.content));
 			Assert.NotNull(document.href);
+			System.Xml.Serialization.XmlSerializer soap = new System.Xml.Serialization.XmlSerializer(
+				new System.Xml.Serialization.SoapReflectionImporter().ImportTypeMapping(typeof(NodeDocument)));
+			StringWriter written = new StringWriter();
+			soap.Serialize(written, document);
+			Assert.Contains(">" + Convert.ToBase64String(document.content) + "</content>", written.ToString());
+			NodeDocument read = new NodeDocument();
+			read._content = document.content;
+			Assert.Equal("<a/>", new StreamReader(read.Stream).ReadToEnd());
 		}
 
 		[Fact]

@@ -19,7 +19,6 @@ namespace Node.DEAdapter.NodeBase.CDX
 		private string		Name		= null;
 		private string		Type		= null;
 		private Stream		Content 	= null;
-		private byte[]		docContent	= null;
 		#endregion
 
 		#region Constructor
@@ -87,18 +86,18 @@ namespace Node.DEAdapter.NodeBase.CDX
 		}
 
 		/// <summary>
-		/// Document content as base64Binary string.
+		/// Document content as base64Binary string; the same content as content and Stream.
 		/// </summary>
 		[SoapElement("content")]
 		public byte[] _content 
 		{
 			get
 			{
-				return docContent;
+				return content;
 			}
 			set
 			{
-				docContent = value;
+				content = value;
 			}
 		}
 

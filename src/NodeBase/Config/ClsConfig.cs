@@ -178,9 +178,8 @@ namespace Node.DEAdapter.NodeBase.Config
 				//load the connection string from database
 				EftParseConnectStr();
 				
-				// A DBNull in column 1 is not null, so it passes this check. Its text is empty,
-				// and Convert.ToDateTime then throws, which makes the whole init return false.
-				if(ds.Tables["db"].Rows[0][1] != null)
+				// A NULL update time (DBNull) leaves lastUpdate as it was.
+				if(!Convert.IsDBNull(ds.Tables["db"].Rows[0][1]))
 					this.lastUpdate =  Convert.ToDateTime(ds.Tables["db"].Rows[0][1] + "");
 				
 			}
@@ -867,9 +866,7 @@ namespace Node.DEAdapter.NodeBase.Config
 					nodeL = node.SelectNodes(".//serviceValue");
 					ht1 = new Hashtable();
 
-				    // This walks every child node of serviceType, not just serviceValue nodes. A
-				    // comment or text child has null Attributes and throws.
-				    foreach(XmlNode node1 in node)
+				    foreach(XmlNode node1 in nodeL)
 					{
 						serviceValue = node1.Attributes.GetNamedItem("value").Value.Trim();
 						
