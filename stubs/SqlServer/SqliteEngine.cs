@@ -301,14 +301,11 @@ namespace SqlServerStandIn
 				return result;
 			SqliteCommand cmd = connection.CreateCommand();
 			cmd.CommandText = sql;
-			if (parameters != null)
+			foreach (DictionaryEntry entry in parameters)
 			{
-				foreach (DictionaryEntry entry in parameters)
-				{
-					string name = (string)entry.Key;
-					if (Regex.IsMatch(sql, Regex.Escape(name) + @"\b", RegexOptions.IgnoreCase))
-						cmd.Parameters.Add(new SqliteParameter(name, entry.Value));
-				}
+				string name = (string)entry.Key;
+				if (Regex.IsMatch(sql, Regex.Escape(name) + @"\b", RegexOptions.IgnoreCase))
+					cmd.Parameters.Add(new SqliteParameter(name, entry.Value));
 			}
 			try
 			{

@@ -232,14 +232,14 @@ namespace SqlServerStandIn
 				reader.UInt16();
 				ArrayList names = new ArrayList();
 				ArrayList values = new ArrayList();
-				Hashtable outputs = new Hashtable();
+				// The declared type of each output parameter; null for an input.
+				ArrayList outputs = new ArrayList();
 				while (reader.Position < reader.Length && reader.Peek() != 0x80 && reader.Peek() != 0xFF)
 				{
 					names.Add(reader.UnicodeString(reader.Byte()));
 					bool byReference = (reader.Byte() & 0x01) != 0;
 					values.Add(reader.Value());
-					if (byReference)
-						outputs[names.Count - 1] = reader.Declared;
+					outputs.Add(byReference ? reader.Declared : null);
 				}
 				ArrayList results = new ArrayList();
 				bool batch = name.ToLowerInvariant() == "sp_executesql";
@@ -253,7 +253,7 @@ namespace SqlServerStandIn
 				WriteUInt32((uint)status);
 				for (int i = 0; i < names.Count; i++)
 				{
-					if (outputs.ContainsKey(i))
+					if (outputs[i] != null)
 						ReturnValue(i, (string)names[i], ColumnType.Of((string)outputs[i], new ArrayList(), 0), parameters[names[i]]);
 				}
 				bool more = reader.Position < reader.Length;
