@@ -67,6 +67,17 @@ namespace Node.DEAdapter.Tests
 			Assert.Null(facilities[1].SelectSingleNode("f:First", ns));
 			Assert.Null(facilities[1].SelectSingleNode("f:Kind", ns));
 			Assert.Null(facilities[1].SelectSingleNode("f:Report", ns));
+
+			// An @ in the SQL's own text is no key and keys after it are still replaced, a drop
+			// under a missing element drops nothing, and a value with a quote is sent as a value.
+			string script = Mapping("FacilityComposer.xml").Replace("where STATE_CODE", "where CITY_NAME &lt;&gt; 'a@b' and STATE_CODE")
+				.Replace("<Drop>f:Kind</Drop>", "<Drop>f:Kind</Drop><Drop>f:Gone/f:Kind</Drop>");
+			composer = new XmlDataComposer(script, Document("FacilityTemplate.xml"));
+			result.LoadXml(composer.Generate());
+			Assert.Equal(3, result.SelectNodes("/f:Facilities/f:Facility", ns).Count);
+			composer.KeyValues["state"] = "I'L";
+			result.LoadXml(composer.Generate());
+			Assert.Equal("", result.SelectSingleNode("//f:Name", ns).InnerText);
 		}
 
 		[Fact]
@@ -107,6 +118,8 @@ namespace Node.DEAdapter.Tests
 			Assert.Equal(21, reports.Rows[0]["REPORT_KEY"]);
 			Assert.Equal(11, reports.Rows[1]["FACILITY_KEY"]);
 			Assert.Equal("Lead", reports.Rows[1]["CHEMICAL_NAME"]);
+			Assert.Equal(DBNull.Value, reports.Rows[1]["CERTIFICATION_DATE"]);
+			Assert.Equal(DBNull.Value, reports.Rows[1]["CAS_NUMBER"]);
 			Assert.Equal(12, db.Scalar("TRI", "select LAST_USED from PK_IDENTITY where TABLE_NAME = 'SYS_FACILITY'"));
 		}
 
@@ -117,7 +130,13 @@ namespace Node.DEAdapter.Tests
 			db.Scalar("TRI", "insert into SYS_FACILITY (FACILITY_KEY, FACILITY_IDENTIFIER, FACILITY_SITE_NAME, STATE_CODE) values (5, 'F-2', 'Old Name', 'A')");
 			XmlDocument instance = Document("FacilityInstance.xml");
 			instance.DocumentElement.RemoveChild(instance.DocumentElement.FirstChild);
-			XmlDataPopulator populator = new XmlDataPopulator(Mapping("FacilityPopulator.xml"), instance);
+			// Keys in the SQL go as values, also where they stand bare and one follows another closely.
+			string mapping = Mapping("FacilityPopulator.xml").Replace("name=\"id\"", "name=\"facilityIdentifier\"")
+				.Replace("= '@id@'", "in (@facilityIdentifier@,@formerIdentifier@)");
+			XmlDataPopulator populator = new XmlDataPopulator(mapping, instance);
+			System.Collections.Hashtable pairs = new System.Collections.Hashtable();
+			pairs["formerIdentifier"] = "F-9";
+			populator.KeyValuePairs = pairs;
 			Assert.Equal(populator.SUCCESS, populator.Convert());
 			DataTable facilities = db.Query("TRI", "select * from SYS_FACILITY");
 			Assert.Equal(1, facilities.Rows.Count);

@@ -296,7 +296,9 @@ namespace Node.DEAdapter.NodeBase.XML
 						foreach(String removeNode in removeNodes)
 						{
 							XmlNode remove = ParseXPath(removeNode, parent);
-							if(remove != null) (remove.ParentNode).RemoveChild(remove);
+							if(remove is XmlAttribute)
+								((XmlAttribute)remove).OwnerElement.RemoveAttributeNode((XmlAttribute)remove);
+							else if(remove != null) (remove.ParentNode).RemoveChild(remove);
 						}
 					}
 
@@ -465,16 +467,17 @@ namespace Node.DEAdapter.NodeBase.XML
 			DataTable result = null;
 			if(sql != null)
 			{
-				// Create the command
-				string command = ParseSQL(sql.InnerText);
+				// Create the command, with its values as parameters
+				ArrayList parameters = new ArrayList();
+				string command = ParseSQL(sql.InnerText, parameters);
 				result = new DataTable();
-				db.GetDataTable(command,new ArrayList(), result);
+				db.GetDataTable(command,parameters, result);
 			}
 
 			return result;
 		}
 
-		private string ParseSQL(string configCommand)
+		private string ParseSQL(string configCommand, ArrayList parameters)
 		{
 			string newCommand = configCommand;
 			int position = 0;
@@ -482,7 +485,7 @@ namespace Node.DEAdapter.NodeBase.XML
 
 			do
 			{
-				position = newCommand.IndexOf("@", position);
+				position = newCommand.IndexOf("@", position2 + 1);
 				if(position >= position2 + 1)
 				{
 					position2 = newCommand.IndexOf("@", position+1);
@@ -496,10 +499,9 @@ namespace Node.DEAdapter.NodeBase.XML
 						else if(instanceKeys.Contains(key)) value = instanceKeys[key] + "";
 
 						if(value != null)
-						{
-							newCommand = newCommand.Replace("@" + key + "@", value); 
-							position2 = position + value.Length - 1;
-						}
+							newCommand = Parameter.Replace(newCommand, position, ref position2, value, db.GetDbType(), parameters);
+						else
+							position2--;	// the closing @ may open the next key
 					}
 					else
 					{
@@ -1003,7 +1005,7 @@ namespace Node.DEAdapter.NodeBase.XML
 
 		private XmlNode ParseXPath(string xpath, XmlNode parent)
 		{
-			if(xpath != null)
+			if(xpath != null && parent != null)
 			{
 				if(xpath.StartsWith("."))
 				{

@@ -604,14 +604,15 @@ namespace Node.DEAdapter.NodeBase.XML
 			{
 				XmlNode replaceWithNull = sql.Attributes["replaceWithNull"];
 				bool replace = (replaceWithNull != null && replaceWithNull.Value.Equals("true"));
-				string sqlStatement = ParseSQL(sql.InnerText, replace);
+				ArrayList parameters = new ArrayList();
+				string sqlStatement = ParseSQL(sql.InnerText, replace, parameters);
 				dataSet = new DataSet();
-				db.GetDataSet(tableName, sqlStatement, new ArrayList(), dataSet);
+				db.GetDataSet(tableName, sqlStatement, parameters, dataSet);
 			}
 			return dataSet;
 		}
 
-		private string ParseSQL(string configCommand, bool replaceWithNull)
+		private string ParseSQL(string configCommand, bool replaceWithNull, ArrayList parameters)
 		{
 			string parsedSQL = configCommand;
 			int firstStartIndex = 0;
@@ -646,15 +647,7 @@ namespace Node.DEAdapter.NodeBase.XML
 	
 						if (value != null)
 						{
-							int quote = value.IndexOf("'");
-							while (quote >= 0)
-							{
-								value = value.Insert(quote, "'");
-								quote += 2;
-								quote = value.IndexOf("'", quote);
-							}
-
-							parsedSQL = parsedSQL.Replace("@" + key + "@", value);
+							parsedSQL = Parameter.Replace(parsedSQL, firstStartIndex, ref firstEndIndex, value, db.GetDbType(), parameters);
 						}
 						else
 						{
@@ -864,7 +857,7 @@ namespace Node.DEAdapter.NodeBase.XML
 
 		private object AddDate(XmlNode addDate, XmlNode xmlInstance, DataRow dr)
 		{
-			object result = null;
+			object result = System.DBNull.Value;
 			XmlNode source = addDate.SelectSingleNode("Source");
 			bool foundSource = false;
 			DateTime dt = System.DateTime.Now;
@@ -872,7 +865,7 @@ namespace Node.DEAdapter.NodeBase.XML
 			if (type != null && type.Value.Equals("DB"))
 			{
 				object tempDateTime = dr[source.InnerText];
-				if (tempDateTime != null)
+				if (tempDateTime != null && tempDateTime != DBNull.Value)
 				{
 					dt = (System.DateTime)tempDateTime;
 					foundSource = true;
@@ -1079,12 +1072,12 @@ namespace Node.DEAdapter.NodeBase.XML
 			if (elementType != null && elementType.Value.Equals("DB"))
 			{
 				object dbValue = dr[element.InnerText];
-				if (dbValue != null)
+				if (dbValue != null && dbValue != DBNull.Value)
 				{
 					object val = GetValue(element);
 					if (val != null)
 					{
-						if (dbValue.Equals(val))
+						if (dbValue.ToString().Equals(val.ToString()))
 							bol = true;
 					}
 					else
@@ -1196,6 +1189,8 @@ namespace Node.DEAdapter.NodeBase.XML
 				db.RollBackTransaction();
 				throw exc;
 			}
+			if (result < 0)
+				db.RollBackTransaction();
 
 			return result;
 		
