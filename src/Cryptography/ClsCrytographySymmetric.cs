@@ -79,7 +79,7 @@ namespace Node.DEAdapter.Cryptography
                 || Source.Length == 0 || Key.Length == 0)
                 return "";
 
-            byte[] buffer = Encoding.ASCII.GetBytes(Source);
+            byte[] buffer = Encoding.UTF8.GetBytes(Source);
 
             MemoryStream stream = new MemoryStream();
             //CryptoStream can't be read or seek while write,so we add memorystream between them.

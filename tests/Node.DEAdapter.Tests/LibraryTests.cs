@@ -134,9 +134,9 @@ namespace Node.DEAdapter.Tests
 			foreach (ClsCrytographySymmetric.SymmProvEnum provider in Enum.GetValues(typeof(ClsCrytographySymmetric.SymmProvEnum)))
 			{
 				ClsCrytographySymmetric cipher = new ClsCrytographySymmetric(provider);
-				string secret = cipher.Encrypting("Password=node;");
-				Assert.NotEqual("Password=node;", secret);
-				Assert.Equal("Password=node;", new ClsCrytographySymmetric(provider).Decrypting(secret));
+				string secret = cipher.Encrypting("Password=nöde;");
+				Assert.NotEqual("Password=nöde;", secret);
+				Assert.Equal("Password=nöde;", new ClsCrytographySymmetric(provider).Decrypting(secret));
 			}
 			Assert.Equal("x", new ClsCrytographySymmetric().Decrypting(new ClsCrytographySymmetric(ClsCrytographySymmetric.SymmProvEnum.Rijndael).Encrypting("x")));
 			Assert.Equal("", new ClsCrytographySymmetric().Encrypting(""));
