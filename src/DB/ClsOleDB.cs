@@ -4,6 +4,7 @@ namespace Node.DEAdapter.DB
 	using System.Data;
 	using System.Data.OleDb;
 	using System.Collections;
+	using System.Globalization;
 	using Node.DEAdapter.Manageable;
 	/// <summary>
 	/// OleDb database access class. 
@@ -173,7 +174,7 @@ namespace Node.DEAdapter.DB
 			bool retVal = false;
 			try
 			{
-				if(eftConn==null)
+				if(eftConn==null || eftConn.State == ConnectionState.Closed)
 					EftOpen();
 
 				OleDbCommand cmd = new OleDbCommand(command,eftConn);
@@ -190,9 +191,8 @@ namespace Node.DEAdapter.DB
 			}
 			finally
 			{
-				// Calling this inside a transaction without keeping the connection closes the
-				// connection that the transaction lives on.
-				if(!bKeepConnection)
+				// A connection that holds a transaction is kept until the transaction ends.
+				if(!bKeepConnection && !bInTranscation)
 				{
 					if(eftConn!=null)
 						eftConn.Close();
@@ -210,7 +210,7 @@ namespace Node.DEAdapter.DB
 			object retVal = null;
 			try
 			{
-				if(eftConn==null)
+				if(eftConn==null || eftConn.State == ConnectionState.Closed)
 					EftOpen();
 
 				OleDbCommand cmd = new OleDbCommand(command,eftConn);
@@ -259,6 +259,9 @@ namespace Node.DEAdapter.DB
 				// first.
 				if (eftSqlDataReader!=null)
 					eftSqlDataReader.Close();
+				// Closing a reader opened with CloseConnection closed the connection too.
+				if(eftConn.State == ConnectionState.Closed)
+					eftConn.Open();
 				OleDbCommand cmd = new OleDbCommand(command,eftConn);
 				if(bInTranscation)
 					cmd.Transaction = eftTx;
@@ -359,14 +362,15 @@ namespace Node.DEAdapter.DB
 		/// </summary>
 		public DataSet EftCallProcedureDataSet(OleDbCommand cmd,bool keepConnectWhenReaderClose)
 		{
-			if(eftConn==null)
+			if(eftConn==null || eftConn.State == ConnectionState.Closed)
 				EftOpen();
 
 			DataSet returnDS = new DataSet();
 			try
 			{
-				// No transaction is assigned to this command.
 				cmd.Connection = eftConn;
+				if(bInTranscation)
+					cmd.Transaction = eftTx;
 				OleDbDataAdapter dataAdapter = new OleDbDataAdapter(cmd);
 				dataAdapter.Fill(returnDS);
 				return returnDS;
@@ -380,7 +384,7 @@ namespace Node.DEAdapter.DB
 			}
 			finally
 			{
-				if(!bKeepConnection)
+				if(!bKeepConnection && !bInTranscation)
 				{
 					if(eftConn!=null)
 						eftConn.Close();
@@ -393,7 +397,7 @@ namespace Node.DEAdapter.DB
 		{
 			try
 			{
-				if(eftConn==null)
+				if(eftConn==null || eftConn.State == ConnectionState.Closed)
 					EftOpen();
 				OleDbCommand cmd = new OleDbCommand(procedureName,eftConn);
 				if(bInTranscation)
@@ -424,7 +428,7 @@ namespace Node.DEAdapter.DB
 			int parmCounter = 0;
 			try
 			{
-				if(eftConn==null)
+				if(eftConn==null || eftConn.State == ConnectionState.Closed)
 					EftOpen();
 				OleDbCommand cmd = new OleDbCommand(procedureName,eftConn);
 				if(bInTranscation)
@@ -486,9 +490,9 @@ namespace Node.DEAdapter.DB
 		{
 			try
 			{
-				// Close also clears the transaction state, so the command below never joins a
-				// transaction opened earlier.
-				Close();
+				// Outside a transaction each call starts on a new connection.
+				if(!bInTranscation)
+					Close();
 				EftOpen();
 				if (eftSqlDataReader!=null)
 					eftSqlDataReader.Close();
@@ -520,7 +524,8 @@ namespace Node.DEAdapter.DB
 			int parmCounter = 0;
 			try
 			{
-				Close();
+				if(!bInTranscation)
+					Close();
 				EftOpen();
 				if (eftSqlDataReader!=null)
 					eftSqlDataReader.Close();
@@ -653,6 +658,12 @@ namespace Node.DEAdapter.DB
 					eftDataAdapter.UpdateCommand = new OleDbCommand();
 				if(eftDataAdapter.DeleteCommand==null)
 					eftDataAdapter.DeleteCommand = new OleDbCommand();
+				if(bInTranscation)
+				{
+					eftDataAdapter.InsertCommand.Transaction = eftTx;
+					eftDataAdapter.UpdateCommand.Transaction = eftTx;
+					eftDataAdapter.DeleteCommand.Transaction = eftTx;
+				}
 
 				DataRow[] changedrows = null;
 				DataRow aRow;
@@ -853,9 +864,8 @@ namespace Node.DEAdapter.DB
 
 		public string EftShortDate(DateTime aDate)
 		{
-			// The output depends on the current culture's short date format, yet the pattern
-			// expects MM/DD/YYYY.
-			return "to_date('"+ aDate.ToShortDateString() + "','MM/DD/YYYY')";
+			// The invariant culture keeps the text in the pattern's MM/DD/YYYY form.
+			return "to_date('"+ aDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + "','MM/DD/YYYY')";
 		}
 		public string EftShortDate(string aDate)
 		{
@@ -1020,7 +1030,14 @@ namespace Node.DEAdapter.DB
 		{
 			string striped = eftDataAdapter.SelectCommand.CommandText.Trim();
 			string upper = striped.ToUpper();
-			int indexof = upper.IndexOf("WHERE");
+			// An ORDER BY clause belongs to neither the table name nor the WHERE text.
+			int indexof = upper.IndexOf("ORDER BY");
+			if(indexof!=-1)
+			{
+				striped = striped.Substring(0,indexof).Trim();
+				upper = upper.Substring(0,indexof).Trim();
+			}
+			indexof = upper.IndexOf("WHERE");
 			if(indexof!=-1)
 				eftWhereTxt = striped.Substring(indexof);
 			else
@@ -1040,15 +1057,20 @@ namespace Node.DEAdapter.DB
 		{
 			if(eftRealTableName=="")
 				return;
-			eftTmpTable = EftGetOneRowTable(eftRealTableName);
+			// The SELECT text is read before the one-row lookup replaces it.
 			string upper = eftDataAdapter.SelectCommand.CommandText.Trim().ToUpper();
+			eftTmpTable = EftGetOneRowTable(eftRealTableName);
 			int startIndex = upper.IndexOf("SELECT")+6;
 			int endIndex  = upper.IndexOf("FROM");
 			string ss = upper.Substring(startIndex,endIndex-startIndex).Trim();
-			// Spaces also split the list, so "a as b" becomes three names; column names come out
-			// upper case.
+			// Each listed column gives its name without an alias ("a as b" gives A); column names
+			// come out upper case.
 			if(ss.IndexOf("*")==-1)
-				eftSelCols = ss.Split(new char[]{',',' '}, StringSplitOptions.RemoveEmptyEntries);
+			{
+				eftSelCols = ss.Split(',');
+				for(int i=0;i<eftSelCols.Length;i++)
+					eftSelCols[i] = eftSelCols[i].Trim().Split(' ')[0];
+			}
 			else
 			{
 				if(eftTmpTable!=null)

@@ -181,7 +181,7 @@ namespace Node.DEAdapter.DB
 
 			try
 			{
-				if(eftConn==null) EftOpen();
+				if(eftConn==null || eftConn.State==ConnectionState.Closed) EftOpen();
 				OracleCommand aCommand=new OracleCommand(command, eftConn);
 				// The transaction is attached only while the flag is set. Otherwise the command
 				// runs on its own.
@@ -196,7 +196,8 @@ namespace Node.DEAdapter.DB
 			}
 			finally
 			{
-				if(! bKeepConnection)
+				// A connection that holds a transaction is kept until the transaction ends.
+				if(! bKeepConnection && ! bInTranscation)
 				{
 					if(eftConn!=null) eftConn.Close();
 					eftConn = null;
@@ -217,7 +218,7 @@ namespace Node.DEAdapter.DB
 			object aObject=null;
 			try
 			{
-				if(eftConn==null) EftOpen();
+				if(eftConn==null || eftConn.State==ConnectionState.Closed) EftOpen();
 				OracleCommand aCommand=new OracleCommand(command, eftConn);
 				if(bInTranscation) aCommand.Transaction = eftTx;
 				// This is null both on failure and when the query returns no rows.
@@ -265,6 +266,8 @@ namespace Node.DEAdapter.DB
 				// The previous reader is closed first, because only one open reader per connection
 				// is used here.
 				if(eftDataReader!=null) eftDataReader.Close();
+				// Closing a reader opened with CloseConnection closed the connection too.
+				if(eftConn.State==ConnectionState.Closed) eftConn.Open();
 				OracleCommand aCommand=new OracleCommand(command, eftConn);
 				if(bInTranscation) aCommand.Transaction = eftTx;
 				// KeyInfo leaves the connection open after the reader closes. CloseConnection
@@ -331,13 +334,14 @@ namespace Node.DEAdapter.DB
 		public DataSet EftCallProcedureDataSet(OracleCommand cmd, bool keepConnectWhenReaderClose)
 		{
 			// On failure the caller gets an empty DataSet, not null.
-			if(eftConn==null) EftOpen();
+			if(eftConn==null || eftConn.State==ConnectionState.Closed) EftOpen();
 			DataSet ds=null;
 			
 			ds = new DataSet();
 			try
 			{
 				cmd.Connection=eftConn;
+				if(bInTranscation) cmd.Transaction = eftTx;
 				OracleDataAdapter da = new OracleDataAdapter(cmd);
 				da.Fill(ds);
 			}
@@ -347,7 +351,7 @@ namespace Node.DEAdapter.DB
 			}
 			finally
 			{
-				if(! bKeepConnection)
+				if(! bKeepConnection && ! bInTranscation)
 				{
 					if(eftConn!=null) eftConn.Close();
 					eftConn = null;
@@ -430,7 +434,7 @@ namespace Node.DEAdapter.DB
 		{
 			try
 			{
-				if(eftConn==null) EftOpen();
+				if(eftConn==null || eftConn.State==ConnectionState.Closed) EftOpen();
 				OracleCommand cmd=new OracleCommand(procedureName, eftConn);
 				if(bInTranscation) cmd.Transaction = eftTx;
 				foreach(OracleParameter aParameter in parameterCollection)
@@ -471,7 +475,7 @@ namespace Node.DEAdapter.DB
 
 			try
 			{
-				if(eftConn==null) EftOpen();
+				if(eftConn==null || eftConn.State==ConnectionState.Closed) EftOpen();
 				OracleCommand cmd=new OracleCommand(procedureName, eftConn);
 				if(bInTranscation) cmd.Transaction = eftTx;
 				cmd.CommandType = CommandType.StoredProcedure;
@@ -552,9 +556,9 @@ namespace Node.DEAdapter.DB
 		{
 			try
 			{
-				// Starts from a fresh connection each call. Close also drops any held reader and
-				// transaction state.
-				Close();
+				// Outside a transaction each call starts from a fresh connection; Close also drops
+				// any held reader.
+				if(!bInTranscation) Close();
 				EftOpen();
 				if(eftDataReader!=null) eftDataReader.Close();
 				OracleCommand cmd=new OracleCommand(procedureName, eftConn);
@@ -593,7 +597,7 @@ namespace Node.DEAdapter.DB
 
 			try
 			{
-				Close();
+				if(!bInTranscation) Close();
 				EftOpen();
 				if(eftDataReader!=null) eftDataReader.Close();
 				OracleCommand cmd=new OracleCommand(procedureName, eftConn);
@@ -949,13 +953,15 @@ namespace Node.DEAdapter.DB
 		protected string EftGetInsertCommand(DataRow aRow)
 		{
 			DataSet ds=new DataSet();
+			if(eftDataAdapter.InsertCommand==null)
+				eftDataAdapter.InsertCommand=new OracleCommand();
 			if(eftDataAdapter.InsertCommand.Parameters!=null)
 				eftDataAdapter.InsertCommand.Parameters.Clear();
 
 			if(eftRealTableName=="")
 				return "";
 
-			// For columns A and B this builds: INSERT INTO T(A,B) Values(?,?).
+			// For columns A and B this builds: INSERT INTO T(A,B) Values(:A,:B).
 			string commandText="INSERT INTO "+eftRealTableName+"(";
 			string parText="";
 
@@ -964,7 +970,7 @@ namespace Node.DEAdapter.DB
 				eftDataAdapter.InsertCommand.Parameters.Add(
 					new OracleParameter(eftSelCols[i],aRow[i]));
 				commandText=commandText+eftSelCols[i]+",";
-				parText=parText+"?,";
+				parText=parText+":"+eftSelCols[i]+",";
 			}
 			
 			// Trims the trailing comma. This needs at least one column, otherwise Substring gets a
@@ -984,11 +990,16 @@ namespace Node.DEAdapter.DB
 		protected string EftGetUpdateCommand(DataRow aRow)
 		{
 			DataSet ds=new DataSet();
+			if(eftDataAdapter.UpdateCommand==null)
+				eftDataAdapter.UpdateCommand=new OracleCommand();
 			if(eftDataAdapter.UpdateCommand.Parameters!=null)
 				eftDataAdapter.UpdateCommand.Parameters.Clear();
 			
 			if(eftRealTableName=="")
 				return "";
+			DataColumn[] priCols=aRow.Table.PrimaryKey;
+			if(priCols.Length<1)
+				throw new Exception(aRow.Table.TableName+" does not have any primary key.");
 
 			string commandText="UPDATE "+eftRealTableName+" SET ";
 
@@ -996,12 +1007,20 @@ namespace Node.DEAdapter.DB
 			{
 				eftDataAdapter.UpdateCommand.Parameters.Add(
 					new OracleParameter(eftSelCols[i],aRow[i]));
-				// For columns A and B this builds: UPDATE T SET A=?,B=? followed by the WHERE text
-				// parsed from the SELECT.
-				commandText=commandText+eftSelCols[i]+"=?,";
+				// For columns A and B with key A this builds: UPDATE T SET A=:A,B=:B followed by
+				// the WHERE text parsed from the SELECT and A=:KEY_A.
+				commandText=commandText+eftSelCols[i]+"=:"+eftSelCols[i]+",";
 			}
 
 			commandText=commandText.Substring(0,commandText.Length-1)+" "+eftWhereTxt;
+			commandText+=(eftWhereTxt=="") ? " WHERE " : " AND ";
+			for(int j=0;j<priCols.Length;j++)
+			{
+				eftDataAdapter.UpdateCommand.Parameters.Add(
+					new OracleParameter("KEY_"+priCols[j].ColumnName,aRow[priCols[j]]));
+				commandText=commandText+priCols[j].ColumnName+"=:KEY_"+priCols[j].ColumnName+" AND ";
+			}
+			commandText=commandText.Substring(0,commandText.Length-" AND ".Length);
 
 			return commandText;
 		}
@@ -1013,6 +1032,8 @@ namespace Node.DEAdapter.DB
 		protected string EftGetDeleteCommand(DataTable aTable,DataRow aRow)
 		{
 			DataSet ds=new DataSet();
+			if(eftDataAdapter.DeleteCommand==null)
+				eftDataAdapter.DeleteCommand=new OracleCommand();
 			if(eftDataAdapter.DeleteCommand.Parameters!=null)
 				eftDataAdapter.DeleteCommand.Parameters.Clear();
 			
@@ -1024,9 +1045,9 @@ namespace Node.DEAdapter.DB
 			{
 				eftDataAdapter.DeleteCommand.Parameters.Add(
 					new OracleParameter(eftSelCols[i],aRow[i]));
-				commandText=commandText+eftSelCols[i]+"=? and ";
+				commandText=commandText+eftSelCols[i]+"=:"+eftSelCols[i]+" and ";
 				// The loop stops after the first column, so the statement is for example DELETE
-				// FROM T WHERE A=?.
+				// FROM T WHERE A=:A.
 				if(i==0)
 				{ 
 					break; 
@@ -1051,7 +1072,14 @@ namespace Node.DEAdapter.DB
 			// Searches run on the upper-cased copy, while the WHERE clause is cut from the
 			// original so its literals keep their case.
 			string cmdText = sourceCmdText.ToUpper();
-			int i = cmdText.IndexOf("WHERE");
+			// An ORDER BY clause belongs to neither the table name nor the WHERE text.
+			int i = cmdText.IndexOf("ORDER BY");
+			if(i!=-1)
+			{
+				sourceCmdText = sourceCmdText.Substring(0,i).Trim();
+				cmdText = cmdText.Substring(0,i).Trim();
+			}
+			i = cmdText.IndexOf("WHERE");
 
 			if(i!=-1)
 				eftWhereTxt = sourceCmdText.Substring(i); 
@@ -1078,19 +1106,22 @@ namespace Node.DEAdapter.DB
 		protected void EftGetSelectCommandColNames()
 		{
 			if(eftRealTableName == "" ) return;
+			// The SELECT text is read before the one-row lookup replaces it.
+			string cmdText=eftDataAdapter.SelectCommand.CommandText.Trim().ToUpper();
 			//取出第一行
 			eftTmpTable=EftGetOneRowTable(eftRealTableName);
 
-			string cmdText=eftDataAdapter.SelectCommand.CommandText.Trim().ToUpper();
 			int selectPos = cmdText.IndexOf("SELECT") +6;
 			int fromPos = cmdText.IndexOf("FROM");
 			string tmpString = cmdText.Substring(selectPos,fromPos-selectPos).Trim();
 
-			// An explicit column list is split on commas and spaces. With *, the column names come
-			// from the one-row table instead.
+			// An explicit column list is split on commas, each column without its alias. With *,
+			// the column names come from the one-row table instead.
 			if(tmpString.IndexOf("*")==-1)
 			{				
-				eftSelCols=tmpString.Split(new char[]{',',' '});
+				eftSelCols=tmpString.Split(',');
+				for(int c=0;c<eftSelCols.Length;c++)
+					eftSelCols[c]=eftSelCols[c].Trim().Split(' ')[0];
 			}
 			else
 			{

@@ -122,7 +122,7 @@ namespace Node.DEAdapter.DB {
 		public bool EftExecuteNonQuery(string command) {
 			bool retValue = false;
 			try	{
-				if (eftConn == null) EftOpen();
+				if (eftConn == null || eftConn.State == ConnectionState.Closed) EftOpen();
 				SqlCommand dbCommand = new SqlCommand(command, eftConn);
 				// A command on a connection that holds an open transaction must carry that
 				// transaction, or SqlClient rejects it.
@@ -134,9 +134,8 @@ namespace Node.DEAdapter.DB {
 				EftLogException(eftSqlException.ToString());
 			}
 			finally {
-				// With bKeepConnection false the connection is dropped even inside a transaction,
-				// so callers that use transactions should keep the connection first.
-				if (!bKeepConnection) {
+				// A connection that holds a transaction is kept until the transaction ends.
+				if (!bKeepConnection && !bInTranscation) {
 					if (eftConn != null)  eftConn.Close();
 					eftConn = null;
 				}
@@ -147,7 +146,7 @@ namespace Node.DEAdapter.DB {
 		public object EftGetExecuteScaler(string command) {
 			object dbObject = null;
 			try	{
-				if (eftConn == null) EftOpen();
+				if (eftConn == null || eftConn.State == ConnectionState.Closed) EftOpen();
 				SqlCommand dbCommand = new SqlCommand(command, eftConn);
 				if (bInTranscation) dbCommand.Transaction = eftTx;
 				dbObject = dbCommand.ExecuteScalar();
@@ -174,6 +173,8 @@ namespace Node.DEAdapter.DB {
 				// Only one open reader is allowed per connection, so any earlier reader is closed
 				// before the new command runs.
 				if (eftSqlDataReader != null) eftSqlDataReader.Close();
+				// Closing a reader opened with CloseConnection closed the connection too.
+				if (eftConn.State == ConnectionState.Closed) eftConn.Open();
 				SqlCommand dbCommand = new SqlCommand(command, eftConn);
 				if (bInTranscation)	dbCommand.Transaction = eftTx;
 				// KeyInfo leaves the connection open when the reader closes; CloseConnection
@@ -262,10 +263,11 @@ namespace Node.DEAdapter.DB {
 			// This overwrites the setting for the whole object, so later calls also inherit the
 			// keep-connection choice made here.
 			bKeepConnection = keepConnectWhenReaderClose;
-			if (eftConn == null) EftOpen();
+			if (eftConn == null || eftConn.State == ConnectionState.Closed) EftOpen();
 			DataSet retDataSet = new DataSet();
 			try {
 				cmd.Connection = eftConn;
+				if (bInTranscation) cmd.Transaction = eftTx;
 				SqlDataAdapter sqlDataAdapter = new SqlDataAdapter(cmd);
 				sqlDataAdapter.Fill(retDataSet);
 			}
@@ -273,7 +275,7 @@ namespace Node.DEAdapter.DB {
 				EftLogException(eftException.ToString());
 			}
 			finally {
-				if (!bKeepConnection) {
+				if (!bKeepConnection && !bInTranscation) {
 					if (eftConn != null)  eftConn.Close();
 					eftConn = null;
 				}
@@ -283,7 +285,7 @@ namespace Node.DEAdapter.DB {
 		
 		public SqlParameterCollection EftCallProcedureNonQuery(string procedureName, SqlParameterCollection parameterCollection) {
 			try {
-				if (eftConn == null) EftOpen();
+				if (eftConn == null || eftConn.State == ConnectionState.Closed) EftOpen();
 				SqlCommand dbCommand = new SqlCommand(procedureName, eftConn);
 				if (bInTranscation) dbCommand.Transaction = eftTx;
 				foreach (SqlParameter aParameter in parameterCollection) {
@@ -306,7 +308,7 @@ namespace Node.DEAdapter.DB {
 		public SqlParameterCollection EftCallProcedureNonQuery(string procedureName, ArrayList parameterList, ArrayList valueList) {
 			int i = 0;
 			try {
-				if (eftConn == null) EftOpen();
+				if (eftConn == null || eftConn.State == ConnectionState.Closed) EftOpen();
 				SqlCommand dbCommand = new SqlCommand(procedureName, eftConn);
 				if (bInTranscation) dbCommand.Transaction = eftTx;
 				dbCommand.CommandType = CommandType.StoredProcedure;
@@ -353,9 +355,9 @@ namespace Node.DEAdapter.DB {
 
 		public SqlDataReader EftCallProcedureGetExecuteReader(string procedureName, SqlParameterCollection parameterCollection,bool keepConnectWhenReaderClose) {
 			try {
-				// Each call starts on a new connection, which also throws away any transaction and
-				// reader left from before.
-				Close();
+				// Outside a transaction each call starts on a new connection, which also throws
+				// away any reader left from before.
+				if (!bInTranscation) Close();
 				EftOpen();
 				if (eftSqlDataReader != null) eftSqlDataReader.Close();
 				SqlCommand dbCommand = new SqlCommand(procedureName, eftConn);
@@ -380,7 +382,7 @@ namespace Node.DEAdapter.DB {
 		public SqlDataReader EftCallProcedureGetExecuteReader(string procedureName, ArrayList parameterList, ArrayList valueList,bool keepConnectWhenReaderClose) {
 			int i = 0;
 			try {
-				Close();
+				if (!bInTranscation) Close();
 				EftOpen();
 				if (eftSqlDataReader != null) eftSqlDataReader.Close();
 				SqlCommand dbCommand = new SqlCommand(procedureName, eftConn);
@@ -464,7 +466,7 @@ namespace Node.DEAdapter.DB {
 				// The command was stored under the table name by an earlier EftOpenConnection
 				// call; if no command was stored, the adapter gets no select text and Update fails
 				// into the catch block.
-				EftOpenConnection(tableName, EftGetCommand(tableName));
+				if (!EftOpenConnection(tableName, EftGetCommand(tableName))) return false;
 				eftDataAdapter.Update(dataSet, tableName);
 				return true;
 			}
@@ -485,7 +487,7 @@ namespace Node.DEAdapter.DB {
 		public bool EftUpdateDataSet(string tableName, string command, DataSet dataSet) {
 			bool retValue = false;
 			try	{
-				EftOpenConnection(tableName, command);
+				if (!EftOpenConnection(tableName, command)) return false;
 				eftDataAdapter.Update(dataSet, tableName);
 				return true;
 			}

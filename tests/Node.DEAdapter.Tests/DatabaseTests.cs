@@ -180,6 +180,22 @@ namespace Node.DEAdapter.Tests
 			kept.EftEndTransaction();
 			kept.Close();
 			Assert.Equal(2, Convert.ToInt32(db.Scalar("NODE", "select count(*) from SYS_SEQUENCE_NO")));
+
+			// With the default settings: a reader after a reader that closed the connection, and a
+			// transaction that holds its connection through a statement and a procedure.
+			ClsSqlDB plain = (ClsSqlDB)ClsDBAdapter.EftGetDB((byte)7, db.ConnectionString("NODE"));
+			plain.EftGetExecuteReader("select * from SYS_SEQUENCE_NO").Close();
+			SqlDataReader reader = plain.EftGetExecuteReader("select count(*) from SYS_SEQUENCE_NO");
+			Assert.True(reader.Read());
+			reader.Close();
+			db.Scalar("NODE", "CREATE PROCEDURE spSequences AS SELECT * FROM SYS_SEQUENCE_NO");
+			Assert.True(plain.EftBeginTransaction());
+			Assert.True(plain.EftExecuteNonQuery("insert into SYS_SEQUENCE_NO (TABLE_NAME, LAST_USED_NUMBER) values ('U', 1)"));
+			plain.EftKeepConnectionAfterExecute(true);
+			Assert.Equal(3, plain.EftCallProcedureDataSet("spSequences", new ArrayList(), new ArrayList(), true).Tables[0].Rows.Count);
+			Assert.True(plain.EftCommit());
+			plain.Close();
+			Assert.Equal(3, Convert.ToInt32(db.Scalar("NODE", "select count(*) from SYS_SEQUENCE_NO")));
 		}
 
 		[Fact]
