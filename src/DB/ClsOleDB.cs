@@ -853,8 +853,7 @@ namespace Node.DEAdapter.DB
 
 		public OleDbParameterCollection EftCreateParameterCollection()
 		{
-            // Requires an open connection; this throws when eftConn is null.
-            return eftConn.CreateCommand().Parameters;
+            return new OleDbCommand().Parameters;
 		}
 
 		public OleDbConnection EftGetSqlConnection()

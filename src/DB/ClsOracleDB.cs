@@ -873,9 +873,7 @@ namespace Node.DEAdapter.DB
 		/// <returns>OracleParameterCollection</returns>
 		public OracleParameterCollection EftCreateParameterCollection()
 		{
-			// Needs a connection to exist already. eftConn is null before EftOpen and after any
-			// auto-close.
-			return eftConn.CreateCommand().Parameters;
+			return new OracleCommand().Parameters;
 		}
 		/// <summary>
 		/// 得到当前的OracleConnection数据库连接

@@ -549,8 +549,7 @@ namespace Node.DEAdapter.DB {
 			return bRet;
 		}
 		public SqlParameterCollection EftCreateParameterCollection() {
-			// This throws if no connection is open yet, because eftConn is still null.
-			return eftConn.CreateCommand().Parameters;
+			return new SqlCommand().Parameters;
 		}
 		public SqlConnection EftGetSqlConnection() {
 			return eftConn;

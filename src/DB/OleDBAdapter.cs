@@ -390,8 +390,8 @@ namespace Node.DEAdapter.DB
             }
             catch (Exception ex)
             {
-                // On failure the connection is left open even when bKeepConnection is false.
                 dataReader = null;
+                if (!bKeepConnection) Close();
                 throw ex;
             }
             return dataReader;
@@ -420,6 +420,7 @@ namespace Node.DEAdapter.DB
             catch (Exception ex)
             {
                 dataReader = null;
+                if (!bKeepConnection) Close();
                 throw ex;
             }
             return dataReader;
@@ -787,9 +788,9 @@ namespace Node.DEAdapter.DB
 			try
 			{				
 				Open();
-				// Transactions are not attached here, so with a transaction pending the provider
-				// may reject this fill.
 				dataAdapter = new OleDbDataAdapter(command, connection);
+				if (bInTranscation)
+					dataAdapter.SelectCommand.Transaction = transaction;
 				dataAdapter.Fill(dataTable);
 				retValue = true;
 			}
@@ -825,6 +826,7 @@ namespace Node.DEAdapter.DB
                 OleDbCommand cmd = new OleDbCommand(command, connection);
                 foreach (Parameter para in parameters)
 					cmd.Parameters.Add(para.ConvertToOleDbParameter());
+                if (bInTranscation)  cmd.Transaction = transaction;
 
                 dataAdapter = new OleDbDataAdapter(cmd);
                 dataAdapter.Fill(dataTable);
@@ -1030,8 +1032,7 @@ namespace Node.DEAdapter.DB
 		/// </summary>
 		public OleDbParameterCollection CreateParameterCollection()
 		{
-			// Throws NullReferenceException when no connection has been opened yet or after Close.
-			return connection.CreateCommand().Parameters;
+			return new OleDbCommand().Parameters;
 		}
         /// <summary>
         /// 得到连接

@@ -440,6 +440,8 @@ namespace Node.DEAdapter.DB
 			catch(Exception ex)
 			{
 				dataReader = null;
+				if(!bKeepConnection)
+					Close();
 				throw ex;
 			}
 			return dataReader;
@@ -471,6 +473,8 @@ namespace Node.DEAdapter.DB
 			catch(Exception ex)
 			{
 				dataReader = null;
+				if(!bKeepConnection)
+					Close();
 				throw ex;
 			}
 			return dataReader;
@@ -859,6 +863,8 @@ namespace Node.DEAdapter.DB
 			{
 				Open();
 				dataAdapter = new SqlDataAdapter(command, connection);
+				if(bInTranscation)
+					dataAdapter.SelectCommand.Transaction = transaction;
 				dataAdapter.Fill(dataTable);
 				result = true;
 			}
@@ -1095,8 +1101,7 @@ namespace Node.DEAdapter.DB
 		/// <returns></returns>
 		public SqlParameterCollection CreateParameterCollection()
 		{
-			// Throws if Open has not yet been called, because connection is still null.
-			return connection.CreateCommand().Parameters;
+			return new SqlCommand().Parameters;
 		}
 
 		/// <summary>

@@ -62,6 +62,9 @@ namespace Node.DEAdapter.Tests
 
 			db.Scalar("TRI", CountAbove);
 			SQLDBAdapter sql = (SQLDBAdapter)adapter;
+			SqlParameterCollection unopened = sql.CreateParameterCollection();
+			AddCountAbove(unopened, 0);
+			Assert.Equal(1, sql.CallProcedureNonQuery("spCountAbove", unopened)["@N"].Value);
 			sql.KeepConnectionAfterExecute(true);
 			sql.Open();
 			for (int above = 6; above <= 7; above++)
@@ -112,6 +115,7 @@ namespace Node.DEAdapter.Tests
 			Assert.Equal(0, Convert.ToInt32(db.Scalar("TRI", "select count(*) from SYS_FACILITY")));
 
 			adapter.BeginTransaction();
+			Assert.Contains("SYS_FACILITY", Names(adapter.GetTableList(), "TABLE_NAME"));
 			DataSet ds = new DataSet();
 			adapter.GetDataSet("SYS_FACILITY", "select * from SYS_FACILITY", new ArrayList(), ds);
 			DataRow row = ds.Tables[0].NewRow();

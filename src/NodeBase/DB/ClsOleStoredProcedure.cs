@@ -114,7 +114,6 @@ namespace Node.DEAdapter.NodeBase.DB
 					parm.ParameterName=(attColl.GetNamedItem( "name" ).Value +"").Trim();
 					// An unrecognised dataType becomes Char.
 					parm.OleDbType	=EftGetType( attColl.GetNamedItem( "dataType" ).Value );
-					eftDataTypeStringList.Add( ( attColl.GetNamedItem( "valueDataType" ).Value +"" ).Trim() );
 					direction		=( attColl.GetNamedItem( "direction" ).Value +"" ).Trim();
 					// An unrecognised direction leaves the parameter's default direction in place.
 					if ( direction.ToUpper()=="INPUT" )
@@ -129,6 +128,7 @@ namespace Node.DEAdapter.NodeBase.DB
 					// An empty size leaves Size unset. A non-numeric size throws and ends parsing.
 					if ( (attColl.GetNamedItem( "size" ).Value +"").Trim()!="" )
 						parm.Size		=int.Parse( ( attColl.GetNamedItem( "size" ).Value +"" ).Trim() );
+					eftDataTypeStringList.Add( ( attColl.GetNamedItem( "valueDataType" ).Value +"" ).Trim() );
 					eftParmList.Add( parm );
 				}
 				// This is read only after every parm has parsed. A failure above leaves it null

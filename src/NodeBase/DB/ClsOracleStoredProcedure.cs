@@ -86,7 +86,6 @@ namespace Node.DEAdapter.NodeBase.DB
                     // \"\"" only covers a null Value, not a missing attribute.
                     oracleParm.ParameterName = (attrCollection.GetNamedItem("name").Value ?? "").Trim();
                     oracleParm.OracleType = EftGetType(attrCollection.GetNamedItem("dataType").Value);
-                    eftDataTypeStringList.Add((attrCollection.GetNamedItem("valueDataType").Value ?? "").Trim());
                     strDirection = (attrCollection.GetNamedItem("direction").Value ?? "").Trim();
                     // A direction that matches none of these keeps the OracleParameter default,
                     // which is Input.
@@ -102,6 +101,7 @@ namespace Node.DEAdapter.NodeBase.DB
                     if ((attrCollection.GetNamedItem("size").Value ?? "").Trim() != "")
                         oracleParm.Size = int.Parse(
                             (attrCollection.GetNamedItem("size").Value ?? "").Trim());
+                    eftDataTypeStringList.Add((attrCollection.GetNamedItem("valueDataType").Value ?? "").Trim());
                     eftParmList.Add(oracleParm);
                 }     
                 eftTmpFileName = eftSpNode.Attributes.GetNamedItem("tmpFileName").Value.Trim();

@@ -91,7 +91,6 @@ namespace Node.DEAdapter.NodeBase.DB
 					// stops, leaving the lists partly filled.
 					eParm.ParameterName				= (aList.GetNamedItem("name").Value==null?"":aList.GetNamedItem("name").Value).Trim();
 					eParm.SqlDbType					= EftGetType(aList.GetNamedItem("dataType").Value);
-					eftDataTypeStringList.Add((aList.GetNamedItem("valueDataType").Value==null?"":aList.GetNamedItem("valueDataType").Value).Trim());
 					direction=(aList.GetNamedItem("direction").Value==null?"":aList.GetNamedItem("direction").Value).Trim();
 					// Any other direction keeps SqlParameter's default, which is Input.
 					if(direction.ToUpper()== "INPUT")
@@ -114,6 +113,7 @@ namespace Node.DEAdapter.NodeBase.DB
 					if((aList.GetNamedItem("size").Value==null?"":aList.GetNamedItem("size").Value).Trim()!="")
 						eParm.Size					= int.Parse((aList.GetNamedItem("size").Value==null?"":aList.GetNamedItem("size").Value).Trim());
 
+					eftDataTypeStringList.Add((aList.GetNamedItem("valueDataType").Value==null?"":aList.GetNamedItem("valueDataType").Value).Trim());
 					eftParmList.Add(eParm);
 				}
 				// Read only after all parameters have been parsed, so an earlier failure leaves
