@@ -173,11 +173,10 @@ namespace Node.DEAdapter
             row2["DATAFLOW_NAME"] = dataflow;
             row2["SUBMIT_DTTM"] = DateTime.Now;
 
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            // ASCII encoding replaces non-ASCII characters with '?', and FILE_SIZE holds the
-            // character count rather than a byte count.
-            row2["FILE_CONTENT"] = asciiEncoding.GetBytes(xmlInst);
-            row2["FILE_SIZE"] = xmlInst.Length;
+            // The content is kept as UTF-8, and FILE_SIZE holds its byte count.
+            byte[] content = Encoding.UTF8.GetBytes(xmlInst);
+            row2["FILE_CONTENT"] = content;
+            row2["FILE_SIZE"] = content.Length;
             row2["CREATED_DTTM"] = DateTime.Now;
             row2["CREATED_BY"] = "admin";
             row2["UPDATED_DTTM"] = DateTime.Now;

@@ -20,8 +20,7 @@ namespace Node.DEAdapter.IO
 
 		public ClsLogWriter(String strLogFileName)
 		{
-			// A blank or null name leaves any earlier file info in place while fileName changes. A
-			// writer constructed this way has no file, and EftAppend returns false.
+			// A blank or null name gives a writer with no file, and EftAppend returns false.
 			if( (strLogFileName ?? "").Trim() != "")
 				eftFileInfo = new FileInfo(strLogFileName);
 			
@@ -29,10 +28,12 @@ namespace Node.DEAdapter.IO
 		}
 		public void EftSetLogFileName(String strLogFileName)
 		{
+			// A blank or null name leaves the earlier file and its name in place.
 			if( ( strLogFileName ?? "").Trim()!="")
+			{
 				eftFileInfo = new FileInfo(strLogFileName);
-			
-			fileName=strLogFileName;
+				fileName=strLogFileName;
+			}
 		}
 		// size in mb. if file is exceed, then delete file first
 		public void EftSetFileSize(int size)

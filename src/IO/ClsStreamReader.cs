@@ -24,9 +24,9 @@ namespace Node.DEAdapter.IO
 				long total=0;
 				int last=0;
 				Byte[] tmpBytes=new Byte[10*1024];
-				// Needs a seekable stream with a known Length, and reads from the current
-				// position.
+				// Needs a seekable stream with a known Length, and reads from its start.
 				length=eftStream.Length;
+				eftStream.Position=0;
 				result=new Byte[length];
 				// Copies in 10 KB blocks. Example: a length of 25000 gives 2 full blocks of 10240
 				// bytes and a last block of 4520 bytes.
@@ -34,13 +34,11 @@ namespace Node.DEAdapter.IO
 				last=(int)(length%(10*1024));
 				for(int i=0;i<total;i++)
 				{
-					// The count returned by Read is ignored, so a short read leaves stale bytes in
-					// the block.
-					eftStream.Read(tmpBytes,0,10*1024);
+					EftRead(tmpBytes,10*1024);
 					for(int j=0;j<(10*1024);j++)
 						result[(10*1024)*i+j]=tmpBytes[j];
 				}
-				eftStream.Read(tmpBytes,0,last);
+				EftRead(tmpBytes,last);
 				for(int i=0;i<last;i++)
 					result[10*1024*total+i]=tmpBytes[i];
 			}
@@ -50,6 +48,20 @@ namespace Node.DEAdapter.IO
 				result =null;
 			}
 			return result;
+		}
+
+		/// <summary>
+		/// Reads count bytes into buffer, over as many reads as the stream needs.
+		/// </summary>
+		private void EftRead(Byte[] buffer, int count)
+		{
+			int done=0;
+			int read=1;
+			while(done<count && read>0)
+			{
+				read=eftStream.Read(buffer,done,count-done);
+				done+=read;
+			}
 		}
 
 		public Stream EftGetStream()

@@ -42,8 +42,7 @@ namespace Node.DEAdapter.Log
 		{
 			try
 			{
-				logWriter.EftAppend(message);
-				return true;
+				return logWriter.EftAppend(message);
 			}
 			catch(Exception ex)
 			{

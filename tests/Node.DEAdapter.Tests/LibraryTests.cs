@@ -171,6 +171,9 @@ namespace Node.DEAdapter.Tests
 			byte[] data = new byte[25000];
 			new Random(1).NextBytes(data);
 			Assert.Equal(data, new ClsStreamReader(new MemoryStream(data)).EftGetBytes());
+			MemoryStream filled = new MemoryStream();
+			filled.Write(data, 0, data.Length);
+			Assert.Equal(data, new ClsStreamReader(filled).EftGetBytes());
 			ClsStreamReader reader = new ClsStreamReader(new MemoryStream(data));
 			reader.EftClose();
 			Assert.Null(reader.EftGetStream());

@@ -53,13 +53,13 @@ namespace Node.DEAdapter.Tests
 			Assert.Equal(1, cabin.Rows[0]["FILE_ID"]);
 			Assert.Equal("_trans-1", cabin.Rows[0]["TRANS_ID"]);
 			Assert.Equal("TRI", cabin.Rows[0]["DATAFLOW_NAME"]);
-			Assert.Contains("Company Plant Two", Encoding.ASCII.GetString((byte[])cabin.Rows[0]["FILE_CONTENT"]));
+			Assert.Contains("Compañía Plant Two", Encoding.UTF8.GetString((byte[])cabin.Rows[0]["FILE_CONTENT"]));
 			Assert.Equal(1, db.Scalar("NODE", "select LAST_USED_NUMBER from SYS_SEQUENCE_NO"));
 
 			DataTable reports = db.Query("TRI", "select * from SYS_REPORT order by REPORT_KEY");
 			Assert.Equal(new object[] { 1, 1, 2 }, new object[] { reports.Rows[0]["FACILITY_KEY"], reports.Rows[1]["FACILITY_KEY"], reports.Rows[2]["FACILITY_KEY"] });
 			Assert.Equal(DBNull.Value, reports.Rows[1]["CERTIFICATION_DATE"]);
-			Assert.Equal("Company Plant Two", db.Scalar("TRI", "select FACILITY_SITE_NAME from SYS_FACILITY where FACILITY_KEY = 2"));
+			Assert.Equal("Compañía Plant Two", db.Scalar("TRI", "select FACILITY_SITE_NAME from SYS_FACILITY where FACILITY_KEY = 2"));
 			Assert.Equal(2, Count("SYS_TRI_SUBMISSION"));
 			Assert.Equal(3, db.Scalar("TRI", "select REPORT_KEY from SYS_TRANSFER_LOCATION where TRANSFER_LOCATION_KEY = 4"));
 			Assert.Equal(3, Count("SYS_WASTE_TREATMENT_DETAILS"));

@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml.Xsl;
 using System.Xml.Serialization;
 using System.Xml.XPath;
+using Node.DEAdapter.IO;
 
 namespace Node.DEAdapter.NodeBase.CDX
 {
@@ -112,12 +113,9 @@ namespace Node.DEAdapter.NodeBase.CDX
 			{
 				if ( Content != null ) 
 				{
-					// Rewinding makes every get return the whole stream, not just what follows the
-					// last read. The stream must support seeking.
-					Content.Position = 0;
-                    byte[] buffer = new byte[Content.Length];
-					Content.Read( buffer, 0, (int) Content.Length );
-					return buffer;
+					// Every get returns the whole stream, not just what follows the last read. The
+					// stream must support seeking.
+					return new ClsStreamReader( Content ).EftGetBytes();
 				} 
 				else
 					return null;
