@@ -162,11 +162,12 @@ namespace Node.DEAdapter.Xml
 			{
 				this.xmlSchema = xmlSchema;
             
-				// Each global element becomes a top-level element, so the result only loads as an
-				// XmlDocument when the schema declares exactly one.
+				// The first global element is the document element, so a schema that declares
+				// several still gives one well-formed document.
 				foreach (XmlSchemaElement element in xmlSchema.Elements.Values)
 				{
 					WriteSampleElement (element);
+					break;
 				}
 
 				XmlDocument doc = new XmlDocument();
@@ -251,6 +252,14 @@ namespace Node.DEAdapter.Xml
 
 					if (complexSchema.Attributes != null)
 						WriteSampleAttributes(complexSchema.Attributes);
+				}
+				// The attributes of the base and of the extension come before any content.
+				if(complexExtension.Attributes != null)
+					WriteSampleAttributes(complexExtension.Attributes);
+
+				if(schemaObject is XmlSchemaComplexType)
+				{
+					XmlSchemaComplexType complexSchema = (XmlSchemaComplexType) (schemaObject);
 
 					if (complexSchema.Particle != null)
 						WriteSampleParticle(complexSchema.Particle);
@@ -258,11 +267,8 @@ namespace Node.DEAdapter.Xml
 				else if (schemaObject is XmlSchemaSimpleType)
 					WriteSampleValue ((XmlSchemaSimpleType) schemaObject);
 
-				// Base content is written before the extension's own attributes and particle,
-				// which follows the order in which XSD extension appends content.
-				if(complexExtension.Attributes != null)
-					WriteSampleAttributes(complexExtension.Attributes);
-
+				// Base content is written before the extension's own particle, which follows the
+				// order in which XSD extension appends content.
 				if (complexExtension.Particle != null)
 					WriteSampleParticle(complexExtension.Particle);
 			}
@@ -286,13 +292,14 @@ namespace Node.DEAdapter.Xml
 				// built-in types such as xs:string.
 				XmlSchemaObject schemaObject = xmlSchema.SchemaTypes[baseTypeName];
 
+				// The attributes come before the text value.
+				if(simpleExtension.Attributes != null)
+					WriteSampleAttributes(simpleExtension.Attributes);
+
 				if (schemaObject != null)
 					WriteSampleValue((XmlSchemaType) schemaObject);
 				else
 					WriteSampleValue(baseTypeName.Name);
-
-				if(simpleExtension.Attributes != null)
-					WriteSampleAttributes(simpleExtension.Attributes);
 			}
 			else if (content is XmlSchemaSimpleContentRestriction)
 			{
@@ -378,12 +385,16 @@ namespace Node.DEAdapter.Xml
 		{
 			if (schemaType is XmlSchemaSimpleType)
 			{
-				// Only restrictions are read through their facets; list and union types fall back
-				// to the type name, which is usually null for an anonymous type.
+				// Restrictions are read through their facets; a list gives one value of its item
+				// type and a union one value of its first member type.
 				XmlSchemaSimpleTypeContent simpleType = ((XmlSchemaSimpleType) schemaType).Content;
             
 				if (simpleType is XmlSchemaSimpleTypeRestriction)
 					WriteSampleRestrictionValue ((XmlSchemaSimpleTypeRestriction) simpleType);
+				else if (simpleType is XmlSchemaSimpleTypeList)
+					WriteSampleValue (((XmlSchemaSimpleTypeList) simpleType).BaseItemType);
+				else if (simpleType is XmlSchemaSimpleTypeUnion)
+					WriteSampleValue (((XmlSchemaSimpleTypeUnion) simpleType).BaseMemberTypes[0]);
 				else
 					WriteSampleDataValue(((XmlSchemaSimpleType) schemaType).Name);
 			}
@@ -416,7 +427,8 @@ namespace Node.DEAdapter.Xml
 				xmlWriter.WriteString(BOOL_VALUE);
 			else if (type.ToLower().Trim() == XSD_TYPE_INT || 
 				type.ToLower().Trim() == XSD_TYPE_INTEGER || 
-				type.ToLower().Trim() == XSD_TYPE_LONG )
+				type.ToLower().Trim() == XSD_TYPE_LONG ||
+				type.ToLower().Trim() == XSD_TYPE_SHORT )
 			{
 				xmlWriter.WriteString (rand.Next (RANDOM_VALUE).ToString());
 			}
@@ -466,7 +478,8 @@ namespace Node.DEAdapter.Xml
 				xmlWriter.WriteString(BOOL_VALUE);
 			else if (type.ToLower().Trim() == XSD_TYPE_INT || 
 				type.ToLower().Trim() == XSD_TYPE_INTEGER || 
-				type.ToLower().Trim() == XSD_TYPE_LONG )
+				type.ToLower().Trim() == XSD_TYPE_LONG ||
+				type.ToLower().Trim() == XSD_TYPE_SHORT )
 			{
 				xmlWriter.WriteString (EMPTY_INT);
 			}
@@ -620,9 +633,8 @@ namespace Node.DEAdapter.Xml
 					{
 						// if there is "{x}", x means the count number
 						relo = right.IndexOf("}");
-						// Only a plain count "{n}" is read; a range such as "{2,4}" fails in
-						// ToInt32 with FormatException.
-						num = System.Convert.ToInt32(right.Substring(1, relo - 1));
+						// A range such as "{2,4}" gives its least count.
+						num = System.Convert.ToInt32(right.Substring(1, relo - 1).Split(',')[0]);
 
 						for(int i=0; i<num; i++)
 						{
@@ -651,7 +663,7 @@ namespace Node.DEAdapter.Xml
 					{
 						// if there is "{x}", x means the count number
 						relo = right.IndexOf("}");
-						num = System.Convert.ToInt32(right.Substring(1, relo - 1));
+						num = System.Convert.ToInt32(right.Substring(1, relo - 1).Split(',')[0]);
 
 						for(int i=0; i<num; i++)
 						{

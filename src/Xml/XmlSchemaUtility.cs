@@ -34,11 +34,10 @@ namespace Node.DEAdapter.Xml
 		public XmlSchema GetXmlSchema(string url,
 			string userName,string password,bool bProxy)
 		{
-			
+			XmlTextReader myXmlTextReader=null;
 			try
 			{
 				WebProxy myProxy=null;
-				XmlTextReader myXmlTextReader=null;
 
 				XmlUrlResolver resolver = new XmlUrlResolver();
 
@@ -78,6 +77,11 @@ namespace Node.DEAdapter.Xml
 			{
 				// Every failure reaches the caller wrapped in UtilityXmlException.
 				throw new UtilityXmlException("Utility Xml Exception",ex);
+			}
+			finally
+			{
+				if(myXmlTextReader!=null)
+					myXmlTextReader.Close();
 			}
 		}
 		
@@ -128,6 +132,9 @@ namespace Node.DEAdapter.Xml
             
 			XmlSchema mySchema=GetXmlSchema(url,
 				userName,password,bProxy);
+			// A schema that did not compile is not in the collection; its last message tells why.
+			if(mySchema==null)
+				throw new UtilityXmlException(UtilityXmlException.base_message,new XmlSchemaException(validationMessage));
 			StringWriter myWriter=new StringWriter();
 
 			// Create an XML TextWriter using the StringWriter.

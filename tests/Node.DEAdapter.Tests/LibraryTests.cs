@@ -80,6 +80,8 @@ namespace Node.DEAdapter.Tests
 			string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xsd");
 			File.WriteAllText(file, Schema);
 			Assert.Contains("Item", utility.GetSchemaString(file, true, 2));
+			File.WriteAllText(file, "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:element name=\"E\" type=\"NoSuchType\"/></xs:schema>");
+			Assert.Throws<UtilityXmlException>(() => utility.GetSchemaString(file, true, 2));
 
 			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
 			free.Start();
@@ -121,6 +123,21 @@ namespace Node.DEAdapter.Tests
 			Assert.Equal("1A", values.DocumentElement["Unit"].InnerText);
 			Assert.Equal("1", values.DocumentElement["Level"].InnerText);
 			Assert.True(new XmlUtility().CheckValidation(values.OuterXml, restricted));
+
+			// Attributes of a derived type and of simple content come before content, a list and a
+			// counted range give valid values, and the first of two global elements is the root.
+			string derived = "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\">"
+				+ "<xs:complexType name=\"Base\"><xs:sequence><xs:element name=\"Id\" type=\"xs:int\"/></xs:sequence></xs:complexType>"
+				+ "<xs:element name=\"D\"><xs:complexType><xs:complexContent><xs:extension base=\"Base\"><xs:sequence>"
+				+ "<xs:element name=\"Price\"><xs:complexType><xs:simpleContent><xs:extension base=\"xs:decimal\"><xs:attribute name=\"currency\" type=\"xs:string\"/></xs:extension></xs:simpleContent></xs:complexType></xs:element>"
+				+ "<xs:element name=\"Tags\"><xs:simpleType><xs:list itemType=\"xs:int\"/></xs:simpleType></xs:element>"
+				+ "<xs:element name=\"Zip\"><xs:simpleType><xs:restriction base=\"xs:string\"><xs:pattern value=\"[0-9]{2,4}\"/></xs:restriction></xs:simpleType></xs:element>"
+				+ "</xs:sequence><xs:attribute name=\"kind\" type=\"xs:string\"/></xs:extension></xs:complexContent></xs:complexType></xs:element>"
+				+ "<xs:element name=\"Other\" type=\"xs:string\"/></xs:schema>";
+			XmlDocument derivedSample = new XmlSchemaSample(1).WriteSample(derived);
+			Assert.Equal("D", derivedSample.DocumentElement.LocalName);
+			Assert.Equal("11", derivedSample.DocumentElement["Zip"].InnerText);
+			Assert.True(new XmlUtility().CheckValidation(derivedSample.OuterXml, derived), derivedSample.OuterXml);
 		}
 
 		[Fact]
