@@ -245,22 +245,17 @@ namespace Node.DEAdapter.Xml
 				// The base type is looked up only in this schema's own SchemaTypes; a built-in
 				// base gives null and writes nothing for the base.
 				XmlSchemaObject schemaObject = xmlSchema.SchemaTypes[baseTypeName];
+				XmlSchemaComplexType complexSchema = schemaObject as XmlSchemaComplexType;
 
-				if(schemaObject is XmlSchemaComplexType)
-				{
-					XmlSchemaComplexType complexSchema = (XmlSchemaComplexType) (schemaObject);
-
-					if (complexSchema.Attributes != null)
-						WriteSampleAttributes(complexSchema.Attributes);
-				}
 				// The attributes of the base and of the extension come before any content.
+				if (complexSchema != null && complexSchema.Attributes != null)
+					WriteSampleAttributes(complexSchema.Attributes);
+
 				if(complexExtension.Attributes != null)
 					WriteSampleAttributes(complexExtension.Attributes);
 
-				if(schemaObject is XmlSchemaComplexType)
+				if(complexSchema != null)
 				{
-					XmlSchemaComplexType complexSchema = (XmlSchemaComplexType) (schemaObject);
-
 					if (complexSchema.Particle != null)
 						WriteSampleParticle(complexSchema.Particle);
 				}
