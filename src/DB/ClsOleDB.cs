@@ -225,7 +225,7 @@ namespace Node.DEAdapter.DB
 			}
 			finally
 			{
-				if(!bKeepConnection)
+				if(!bKeepConnection && !bInTranscation)
 				{
 					if(eftConn!=null)
 						eftConn.Close();
@@ -265,7 +265,7 @@ namespace Node.DEAdapter.DB
 				OleDbCommand cmd = new OleDbCommand(command,eftConn);
 				if(bInTranscation)
 					cmd.Transaction = eftTx;
-				if(keepConnectWhenReaderClose)
+				if(keepConnectWhenReaderClose || bInTranscation)
 					eftSqlDataReader = cmd.ExecuteReader(CommandBehavior.KeyInfo);
 				else
 					eftSqlDataReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
@@ -310,7 +310,7 @@ namespace Node.DEAdapter.DB
 			{
 				cmd.CommandType=CommandType.StoredProcedure;
 				cmd.UpdatedRowSource = UpdateRowSource.OutputParameters;
-				if(keepConnectWhenReaderClose)
+				if(keepConnectWhenReaderClose || bInTranscation)
 					return cmd.ExecuteReader(CommandBehavior.KeyInfo);
 				return cmd.ExecuteReader(CommandBehavior.CloseConnection);
 			}
@@ -414,7 +414,7 @@ namespace Node.DEAdapter.DB
 			}
 			finally
 			{
-				if(!bKeepConnection)
+				if(!bKeepConnection && !bInTranscation)
 				{
 					if(eftConn!=null)
 						eftConn.Close();
@@ -457,7 +457,7 @@ namespace Node.DEAdapter.DB
 			}
 			finally
 			{
-				if(!bKeepConnection)
+				if(!bKeepConnection && !bInTranscation)
 				{
 					if(eftConn!=null)
 						eftConn.Close();
@@ -621,7 +621,7 @@ namespace Node.DEAdapter.DB
 			}
 			finally
 			{
-				if(!bKeepConnection)
+				if(!bKeepConnection && !bInTranscation)
 				{
 					Close();
 				}
@@ -742,7 +742,7 @@ namespace Node.DEAdapter.DB
 			}
 			finally
 			{
-				if(!bKeepConnection)
+				if(!bKeepConnection && !bInTranscation)
 				{
 					Close();
 				}
@@ -771,7 +771,7 @@ namespace Node.DEAdapter.DB
 			}
 			finally
 			{
-				if(!bKeepConnection)
+				if(!bKeepConnection && !bInTranscation)
 				{
 					Close();
 				}

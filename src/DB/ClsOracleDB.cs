@@ -231,7 +231,7 @@ namespace Node.DEAdapter.DB
 			}			
 			finally
 			{
-				if(! bKeepConnection)
+				if(! bKeepConnection && ! bInTranscation)
 				{
 					if(eftConn!=null) eftConn.Close();
 					eftConn = null;
@@ -271,8 +271,9 @@ namespace Node.DEAdapter.DB
 				OracleCommand aCommand=new OracleCommand(command, eftConn);
 				if(bInTranscation) aCommand.Transaction = eftTx;
 				// KeyInfo leaves the connection open after the reader closes. CloseConnection
-				// closes it together with the reader. On failure the method returns null.
-				if(keepConnectWhenReaderClose)
+				// closes it together with the reader, so a transaction does not take it. On failure
+				// the method returns null.
+				if(keepConnectWhenReaderClose || bInTranscation)
 					eftDataReader=aCommand.ExecuteReader(CommandBehavior.KeyInfo);
 				else
 					eftDataReader=aCommand.ExecuteReader(CommandBehavior.CloseConnection);
@@ -407,7 +408,7 @@ namespace Node.DEAdapter.DB
 				cmd.CommandType=CommandType.StoredProcedure;
 				// With OutputParameters, output values are written back when the command executes.
 				cmd.UpdatedRowSource=UpdateRowSource.OutputParameters;
-				if(keepConnectWhenReaderClose)
+				if(keepConnectWhenReaderClose || bInTranscation)
 					return cmd.ExecuteReader(CommandBehavior.KeyInfo);
 				else
 					return cmd.ExecuteReader(CommandBehavior.CloseConnection);
@@ -441,7 +442,7 @@ namespace Node.DEAdapter.DB
 					cmd.Parameters.Add((OracleParameter)((ICloneable)aParameter).Clone());
 
 				// On failure the helper returns null, and the finally below still closes the
-				// connection unless it is being kept.
+				// connection unless it is being kept or holds a transaction.
 				return EftCallPorcedureNonReader(cmd);
 			}
 			catch( Exception ex)	
@@ -451,7 +452,7 @@ namespace Node.DEAdapter.DB
 			}			
 			finally
 			{
-				if(! bKeepConnection)
+				if(! bKeepConnection && ! bInTranscation)
 				{
 					if(eftConn!=null) eftConn.Close();
 					eftConn = null;
@@ -499,7 +500,7 @@ namespace Node.DEAdapter.DB
 			}			
 			finally
 			{
-				if(! bKeepConnection)
+				if(! bKeepConnection && ! bInTranscation)
 				{
 					if(eftConn!=null) eftConn.Close();
 					eftConn = null;
@@ -694,7 +695,7 @@ namespace Node.DEAdapter.DB
 			}
 			finally
 			{
-				if( bKeepConnection == false)
+				if( bKeepConnection == false && ! bInTranscation)
 				{
 					Close();
 				}
@@ -754,7 +755,7 @@ namespace Node.DEAdapter.DB
 			}
 			finally
 			{
-				if( bKeepConnection == false)
+				if( bKeepConnection == false && ! bInTranscation)
 				{
 					Close();
 				}
@@ -786,7 +787,7 @@ namespace Node.DEAdapter.DB
 			}
 			finally
 			{
-				if( bKeepConnection == false)
+				if( bKeepConnection == false && ! bInTranscation)
 				{
 					Close();
 				}

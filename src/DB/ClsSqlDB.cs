@@ -155,7 +155,7 @@ namespace Node.DEAdapter.DB {
 				EftLogException(eftSqlException.ToString());
 			}
 			finally {
-				if (!bKeepConnection) {
+				if (!bKeepConnection && !bInTranscation) {
 					if (eftConn != null)  eftConn.Close();
 					eftConn = null;
 				}
@@ -178,8 +178,8 @@ namespace Node.DEAdapter.DB {
 				SqlCommand dbCommand = new SqlCommand(command, eftConn);
 				if (bInTranscation)	dbCommand.Transaction = eftTx;
 				// KeyInfo leaves the connection open when the reader closes; CloseConnection
-				// closes it along with the reader.
-				if (keepConnectWhenReaderClose)
+				// closes it along with the reader, and so is not used inside a transaction.
+				if (keepConnectWhenReaderClose || bInTranscation)
 					eftSqlDataReader=dbCommand.ExecuteReader(CommandBehavior.KeyInfo);
 				else
 					eftSqlDataReader=dbCommand.ExecuteReader(CommandBehavior.CloseConnection);
@@ -219,7 +219,7 @@ namespace Node.DEAdapter.DB {
 			try {
 				cmd.CommandType = CommandType.StoredProcedure;
 				cmd.UpdatedRowSource = UpdateRowSource.OutputParameters;
-				if (keepConnectWhenReaderClose)
+				if (keepConnectWhenReaderClose || bInTranscation)
 					return cmd.ExecuteReader(CommandBehavior.KeyInfo);
 				else
 					return cmd.ExecuteReader(CommandBehavior.CloseConnection);
@@ -298,7 +298,7 @@ namespace Node.DEAdapter.DB {
 				return null;
 			}
 			finally {
-				if (!bKeepConnection) {
+				if (!bKeepConnection && !bInTranscation) {
 					if (eftConn != null)  eftConn.Close();
 					eftConn = null;
 				}
@@ -330,7 +330,7 @@ namespace Node.DEAdapter.DB {
 				return null;
 			}
 			finally {
-				if (!bKeepConnection) {
+				if (!bKeepConnection && !bInTranscation) {
 					if (eftConn != null)  eftConn.Close();
 					eftConn = null;
 				}
@@ -453,7 +453,7 @@ namespace Node.DEAdapter.DB {
 				retValue = false;
 			}
 			finally {
-				if (!bKeepConnection) {
+				if (!bKeepConnection && !bInTranscation) {
 					Close();
 				}
 			}
@@ -477,7 +477,7 @@ namespace Node.DEAdapter.DB {
 				retValue = false;
 			}
 			finally {
-				if (!bKeepConnection) {
+				if (!bKeepConnection && !bInTranscation) {
 					Close();
 				}
 			}
@@ -498,7 +498,7 @@ namespace Node.DEAdapter.DB {
 				retValue = false;
 			}
 			finally {
-				if (!bKeepConnection) {
+				if (!bKeepConnection && !bInTranscation) {
 					Close();
 				}
 			}

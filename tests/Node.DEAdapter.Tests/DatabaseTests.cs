@@ -186,7 +186,8 @@ namespace Node.DEAdapter.Tests
 			Assert.Equal(2, Convert.ToInt32(db.Scalar("NODE", "select count(*) from SYS_SEQUENCE_NO")));
 
 			// With the default settings: a reader after a reader that closed the connection, and a
-			// transaction that holds its connection through a statement and a procedure.
+			// transaction that holds its connection through a statement, a data set's update, a
+			// procedure's reader and a procedure.
 			ClsSqlDB plain = (ClsSqlDB)ClsDBAdapter.EftGetDB((byte)7, db.ConnectionString("NODE"));
 			plain.EftGetExecuteReader("select * from SYS_SEQUENCE_NO").Close();
 			SqlDataReader reader = plain.EftGetExecuteReader("select count(*) from SYS_SEQUENCE_NO");
@@ -195,11 +196,16 @@ namespace Node.DEAdapter.Tests
 			db.Scalar("NODE", "CREATE PROCEDURE spSequences AS SELECT * FROM SYS_SEQUENCE_NO");
 			Assert.True(plain.EftBeginTransaction());
 			Assert.True(plain.EftExecuteNonQuery("insert into SYS_SEQUENCE_NO (TABLE_NAME, LAST_USED_NUMBER) values ('U', 1)"));
+			DataSet pending = new DataSet();
+			Assert.True(plain.EftGetDataSet("seqU", "select * from SYS_SEQUENCE_NO where TABLE_NAME = 'U'", pending));
+			pending.Tables["seqU"].Rows[0]["LAST_USED_NUMBER"] = 2;
+			Assert.True(plain.EftUpdateDataSet("seqU", pending));
+			plain.EftCallProcedureGetExecuteReader("spSequences", plain.EftCreateParameterCollection()).Close();
 			plain.EftKeepConnectionAfterExecute(true);
 			Assert.Equal(3, plain.EftCallProcedureDataSet("spSequences", new ArrayList(), new ArrayList(), true).Tables[0].Rows.Count);
 			Assert.True(plain.EftCommit());
 			plain.Close();
-			Assert.Equal(3, Convert.ToInt32(db.Scalar("NODE", "select count(*) from SYS_SEQUENCE_NO")));
+			Assert.Equal(2, Convert.ToInt32(db.Scalar("NODE", "select LAST_USED_NUMBER from SYS_SEQUENCE_NO where TABLE_NAME = 'U'")));
 		}
 
 		[Fact]

@@ -1190,7 +1190,10 @@ namespace Node.DEAdapter.NodeBase.XML
 				throw exc;
 			}
 			if (result < 0)
+			{
 				db.RollBackTransaction();
+				throw new XmlExceptionHandler("No sequence number for " + table + "." + column);
+			}
 
 			return result;
 		
