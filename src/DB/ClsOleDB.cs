@@ -57,7 +57,7 @@ namespace Node.DEAdapter.DB
 		/// </summary>
 		public byte EftGetDbType()
 		{
-			return 4;
+			return ClsPhrase.ValueUnknown;
 		}
 
 		/// <summary>

@@ -74,7 +74,7 @@ namespace Node.DEAdapter.DB
 		/// </summary>
 		public byte EftGetDbType()
 		{
-			return 2;
+			return ClsPhrase.ValueOracle;
 		}
 		public bool EftBeginTransaction(string transactionName)
 		{

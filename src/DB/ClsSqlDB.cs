@@ -47,7 +47,7 @@ namespace Node.DEAdapter.DB {
 		}
 
 		public byte EftGetDbType() {
-			return Phrase.ValueSybase;
+			return ClsPhrase.ValueMSSql;
 		}
 		public bool EftBeginTransaction(string transactionName) {
 			try		{

@@ -97,7 +97,7 @@ namespace Node.DEAdapter.DB
         public byte GetDbType()
 		{
 			// Fixed type code returned by this OLE DB adapter.
-			return 4;
+			return Phrase.ValueUnknown;
 		}
 
         #region // 处理事务相关操作

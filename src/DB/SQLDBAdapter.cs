@@ -97,7 +97,7 @@ namespace Node.DEAdapter.DB
 		public byte GetDbType()
 		{
 			// Identifies this adapter type to callers of IDBAdapter.
-			return	1;
+			return	Phrase.ValueMSSql;
 		}
 		#endregion
 

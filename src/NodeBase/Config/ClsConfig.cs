@@ -484,7 +484,7 @@ namespace Node.DEAdapter.NodeBase.Config
 			bool retFlag = true;
 			// Overwritten on every iteration. The initial value is never stored, because each
 			// element sets its own type before any EftSet.
-			byte dbType = 7;  //default set as 7 = MSSQL server
+			byte dbType = (byte)ClsGlobalProperty.ConstPropValueConfigDbMSSQLServer;  //default set as MSSQL server
 			string connStr = "";
 			string key = "";
 			string value = "";

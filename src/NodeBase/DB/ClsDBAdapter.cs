@@ -5,6 +5,7 @@ namespace Node.DEAdapter.NodeBase.DB
     using Node.DEAdapter.NodeBase.Config;
     using Node.DEAdapter.NodeBase.Manageable;
     using Node.DEAdapter.Manageable;
+    using ClsPhrase = Node.DEAdapter.NodeBase.Phrase.ClsPhrase;
 
     /// <summary>
     /// 这是一个数据库工厂类
@@ -26,23 +27,22 @@ namespace Node.DEAdapter.NodeBase.DB
         /// <returns></returns>
         public static IBaseDB EftGetDB()
         {
-            // Type codes mapped below are 7 for SQL Server, 6 for Oracle and 8 for OLE DB; any
-            // other code returns null.
+            // Type codes other than SQL Server, Oracle and OLE DB return null.
             IBaseDB db = null ;
             try
             {
                 ClsConfig config = ClsConfig.EftGetInstance();
                 byte dbType = config.EftGetDbType();
                 string connStr = config.EftGetConnectStr();
-                if (dbType == 7)
+                if (dbType == ClsPhrase.ValueMSSql)
                 {
                     db = new ClsSqlDB(connStr);
                 }
-                else if (dbType == 6)
+                else if (dbType == ClsPhrase.ValueOracle)
                 {
                     db = new ClsOracleDB(connStr);
                 }
-                else if (dbType == 8)
+                else if (dbType == ClsPhrase.ValueOther)
                 {
                     db = new ClsOleDB(connStr) ;
                 }
@@ -66,22 +66,21 @@ namespace Node.DEAdapter.NodeBase.DB
             {
                 ClsConfig config = ClsConfig.EftGetInstance();
                 string connStr = config.EftGetConnectStr(dbType);
-                if (dbType == 7)
+                if (dbType == ClsPhrase.ValueMSSql)
                 {
                     db = new ClsSqlDB(connStr);
                 }
-                else if (dbType == 6)
+                else if (dbType == ClsPhrase.ValueOracle)
                 {
                     db = new ClsOracleDB(connStr);
                 }
-                else if (dbType == 8)
+                else if (dbType == ClsPhrase.ValueOther)
                 {
                     db = new ClsOleDB(connStr);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string s = e.ToString() ;
                 db = null;
             }
             return db;
@@ -100,15 +99,15 @@ namespace Node.DEAdapter.NodeBase.DB
                 ClsConfig config = ClsConfig.EftGetInstance();
                 byte dbType = config.EftGetDbType(dbPurpose);
                 string connStr = config.EftGetConnectStr(dbPurpose);
-                if (dbType == 7)
+                if (dbType == ClsPhrase.ValueMSSql)
                 {
                     db = new ClsSqlDB(connStr);
                 }
-                else if (dbType == 6)
+                else if (dbType == ClsPhrase.ValueOracle)
                 {
                     db = new ClsOracleDB(connStr);
                 }
-                else if (dbType == 8)
+                else if (dbType == ClsPhrase.ValueOther)
                 {
                     db = new ClsOleDB(connStr);
                 }
@@ -131,15 +130,15 @@ namespace Node.DEAdapter.NodeBase.DB
             IBaseDB db = null;
             try
             {
-                if (dbType == 7)
+                if (dbType == ClsPhrase.ValueMSSql)
                 {
                     db = new ClsSqlDB(connStr);
                 }
-                else if (dbType == 6)
+                else if (dbType == ClsPhrase.ValueOracle)
                 {
                     db = new ClsOracleDB(connStr);
                 }
-                else if (dbType == 8)
+                else if (dbType == ClsPhrase.ValueOther)
                 {
                     db = new ClsOleDB(connStr);
                 }

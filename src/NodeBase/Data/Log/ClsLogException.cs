@@ -19,8 +19,8 @@ namespace Node.DEAdapter.NodeBase.Data.Log
 		{ }		
 		public bool EftWrite(string transID,string query,string shortMesg ,string mesg)
 		{
-			// Uses the database adapter registered under key 7.
-			IBaseDB		DBA					= ClsDBAdapter.EftGetDB(7);
+			// Uses the SQL Server connection of the configuration.
+			IBaseDB		DBA					= ClsDBAdapter.EftGetDB(Phrase.ClsPhrase.ValueMSSql);
 			string			storedProcedureName	= "spNode_InsExceptionLog";
 			try
 			{
