@@ -152,37 +152,35 @@ namespace Node.DEAdapter
             // empty table to add the new row to.
             adapter.GetDataSet("NODE_FILE_CABIN", strSQL, ds);
             //To modify the sequence number in SYS_SEQUENCE_NO
-            DataTable table1 = new DataTable();
             // Table order follows the fill order: index 0 is SYS_SEQUENCE_NO and index 1 is
             // NODE_FILE_CABIN.
-            table1 = ds.Tables[0];
-            DataRow row1 = table1.Rows[0];
+            DataTable sequenceTable = ds.Tables[0];
+            DataRow sequenceRow = sequenceTable.Rows[0];
             // The next file id is the last used number plus one, so 41 becomes 42. Throws if the
             // sequence row is missing.
-            int iNum = int.Parse(row1["LAST_USED_NUMBER"].ToString()) + 1;
-            row1["LAST_USED_NUMBER"] = iNum;
+            int iNum = int.Parse(sequenceRow["LAST_USED_NUMBER"].ToString()) + 1;
+            sequenceRow["LAST_USED_NUMBER"] = iNum;
 
-            DataTable table2 = new DataTable();
-            table2 = ds.Tables[1];
-            DataRow row2 = table2.NewRow();
-            row2["FILE_ID"] = iNum;
-            row2["TRANS_ID"] = transactionId;
-            row2["FILE_NAME"] = fileName;
-            row2["FILE_TYPE"] = "xml";
-            row2["STATUS_CD"] = "Submit";
-            row2["DATAFLOW_NAME"] = dataflow;
-            row2["SUBMIT_DTTM"] = DateTime.Now;
+            DataTable cabinTable = ds.Tables[1];
+            DataRow cabinRow = cabinTable.NewRow();
+            cabinRow["FILE_ID"] = iNum;
+            cabinRow["TRANS_ID"] = transactionId;
+            cabinRow["FILE_NAME"] = fileName;
+            cabinRow["FILE_TYPE"] = "xml";
+            cabinRow["STATUS_CD"] = "Submit";
+            cabinRow["DATAFLOW_NAME"] = dataflow;
+            cabinRow["SUBMIT_DTTM"] = DateTime.Now;
 
             // The content is kept as UTF-8, and FILE_SIZE holds its byte count.
             byte[] content = Encoding.UTF8.GetBytes(xmlInst);
-            row2["FILE_CONTENT"] = content;
-            row2["FILE_SIZE"] = content.Length;
-            row2["CREATED_DTTM"] = DateTime.Now;
-            row2["CREATED_BY"] = "admin";
-            row2["UPDATED_DTTM"] = DateTime.Now;
-            row2["UPDATED_BY"] = "admin";
+            cabinRow["FILE_CONTENT"] = content;
+            cabinRow["FILE_SIZE"] = content.Length;
+            cabinRow["CREATED_DTTM"] = DateTime.Now;
+            cabinRow["CREATED_BY"] = "admin";
+            cabinRow["UPDATED_DTTM"] = DateTime.Now;
+            cabinRow["UPDATED_BY"] = "admin";
 
-            table2.Rows.Add(row2);
+            cabinTable.Rows.Add(cabinRow);
 
             // The new cabin row is saved before the sequence row, so a failure on the second
             // update leaves a file id that will be issued again.

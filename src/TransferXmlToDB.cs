@@ -449,14 +449,14 @@ namespace Node.DEAdapter
 
 				XmlDocument intermediateXml = new XmlDocument();
 				string tempXml = "";
-				string xsltPath ="";
+				string xsltText ="";
 				// This holds the stylesheet text taken from the transformer record, and it is
 				// handed to Transform.
-				xsltPath = xslt.TransformerXSLT;
+				xsltText = xslt.TransformerXSLT;
 					try
 					{
 						tempXml = translator.Transform(sourceDoc,
-							xsltPath);
+							xsltText);
 					}
 					catch( Exception x )
 					{

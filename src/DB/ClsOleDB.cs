@@ -1061,12 +1061,12 @@ namespace Node.DEAdapter.DB
 			eftTmpTable = EftGetOneRowTable(eftRealTableName);
 			int startIndex = upper.IndexOf("SELECT")+6;
 			int endIndex  = upper.IndexOf("FROM");
-			string ss = upper.Substring(startIndex,endIndex-startIndex).Trim();
+			string columnList = upper.Substring(startIndex,endIndex-startIndex).Trim();
 			// Each listed column gives its name without an alias ("a as b" gives A); column names
 			// come out upper case.
-			if(ss.IndexOf("*")==-1)
+			if(columnList.IndexOf("*")==-1)
 			{
-				eftSelCols = ss.Split(',');
+				eftSelCols = columnList.Split(',');
 				for(int i=0;i<eftSelCols.Length;i++)
 					eftSelCols[i] = eftSelCols[i].Trim().Split(' ')[0];
 			}

@@ -1088,10 +1088,10 @@ namespace Node.DEAdapter.DB
 			eftRealTableName=cmdText.Substring(cmdText.IndexOf("FROM")+4).Trim();
 
 			//取出表名称
-			int orderByPos = eftRealTableName.IndexOf("WHERE");
+			int wherePos = eftRealTableName.IndexOf("WHERE");
 			// Cuts off everything from WHERE, leaving only the table name.
-			if(orderByPos != -1)
-				eftRealTableName=eftRealTableName.Substring(0,orderByPos).Trim();
+			if(wherePos != -1)
+				eftRealTableName=eftRealTableName.Substring(0,wherePos).Trim();
 				
 			// A list of several tables leaves the name empty. Columns are then not read, and the
 			// builders return "".

@@ -1132,12 +1132,12 @@ namespace Node.DEAdapter.DB
 		/// <returns></returns>
 		public DataTable GetOneRowTable(string realTableName)
 		{	
-			DataSet cn=new DataSet();
+			DataSet ds=new DataSet();
 			// Doubling ']' keeps the name inside one bracketed identifier; a null name becomes an
 			// empty identifier.
 			string sqlString=@"select top 1 * from [" + (realTableName ?? "").Replace("]", "]]") + "]";
-			if(GetDataSet(realTableName, sqlString, cn))
-				return cn.Tables[realTableName];
+			if(GetDataSet(realTableName, sqlString, ds))
+				return ds.Tables[realTableName];
 			else 
 				return null;
 		}

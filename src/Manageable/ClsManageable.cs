@@ -132,14 +132,14 @@ namespace Node.DEAdapter.Manageable
 			// A null session leaves the previous copy in place.
 			if (aSession == null) return;
 			if (eftSessionHash == null)  eftSessionHash = new Hashtable();
-			ICollection kcc = aSession.Keys;
+			ICollection keys = aSession.Keys;
 
 			// The copy is cleared and refilled on each call, so keys removed from the session
 			// disappear here too. Values are copied by reference.
 			eftSessionHash.Clear();
-			foreach(string s in kcc)
+			foreach(string key in keys)
 			{
-				eftSessionHash.Add(s, aSession[s]);
+				eftSessionHash.Add(key, aSession[key]);
 			}
 		}
       

@@ -612,8 +612,7 @@ namespace Node.DEAdapter.Xml
 				string left = "";
 				string right = "";
 				int num = 0;
-				int relo = 0;
-				int len = 0;
+				int closeIndex = 0;
 				
 				// handle the "[0-9]" count in string 
 				while(sample.IndexOf("[0-9]") != -1)
@@ -627,16 +626,16 @@ namespace Node.DEAdapter.Xml
 					if(right.StartsWith("{"))
 					{
 						// if there is "{x}", x means the count number
-						relo = right.IndexOf("}");
+						closeIndex = right.IndexOf("}");
 						// A range such as "{2,4}" gives its least count.
-						num = System.Convert.ToInt32(right.Substring(1, relo - 1).Split(',')[0]);
+						num = System.Convert.ToInt32(right.Substring(1, closeIndex - 1).Split(',')[0]);
 
 						for(int i=0; i<num; i++)
 						{
 							left = left + "1";
 						}
 
-						right = right.Substring(relo + 1);
+						right = right.Substring(closeIndex + 1);
 					}
 					else
 						left = left + "1";
@@ -657,15 +656,15 @@ namespace Node.DEAdapter.Xml
 					if(right.StartsWith("{"))
 					{
 						// if there is "{x}", x means the count number
-						relo = right.IndexOf("}");
-						num = System.Convert.ToInt32(right.Substring(1, relo - 1).Split(',')[0]);
+						closeIndex = right.IndexOf("}");
+						num = System.Convert.ToInt32(right.Substring(1, closeIndex - 1).Split(',')[0]);
 
 						for(int i=0; i<num; i++)
 						{
 							left = left + "A";
 						}
 
-						right = right.Substring(relo + 1);
+						right = right.Substring(closeIndex + 1);
 					}
 					else
 						left = left + "A";

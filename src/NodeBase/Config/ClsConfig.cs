@@ -696,16 +696,16 @@ namespace Node.DEAdapter.NodeBase.Config
 		// name - attribute name
 		protected string EftGetAttributeValue(XmlNode node, string name)
 		{
-			string vvv = "";
+			string value = "";
 
 			if(node != null)
 			{
 				// A missing node or attribute gives "" rather than null, and the value is trimmed.
 				if(node.Attributes[name] != null)
-					vvv = node.Attributes[name].Value.Trim();
+					value = node.Attributes[name].Value.Trim();
 			}
 
-			return vvv;
+			return value;
 		}
 
 		//Parse proxy

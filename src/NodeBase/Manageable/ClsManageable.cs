@@ -17,8 +17,8 @@ namespace Node.DEAdapter.NodeBase.Manageable
 		{
 			// A new exception log object is made for each call rather than using the shared
 			// instance.
-			ClsExceptionLog messageLog = new ClsExceptionLog();
-			return messageLog.EftAppend(db, sql);
+			ClsExceptionLog exceptionLog = new ClsExceptionLog();
+			return exceptionLog.EftAppend(db, sql);
 		}
 		
 		public bool EftLogMessage(IBaseDB db, string sql)

@@ -1067,7 +1067,7 @@ namespace Node.DEAdapter.NodeBase.XML
 
 		private bool MeetsConditional(XmlNode element, XmlNode parent, DataRow dr)
 		{
-			bool bol = false;
+			bool meetsCondition = false;
 			XmlAttribute elementType = element.Attributes["type"];
 			if (elementType != null && elementType.Value.Equals("DB"))
 			{
@@ -1078,10 +1078,10 @@ namespace Node.DEAdapter.NodeBase.XML
 					if (val != null)
 					{
 						if (dbValue.ToString().Equals(val.ToString()))
-							bol = true;
+							meetsCondition = true;
 					}
 					else
-						bol = true;
+						meetsCondition = true;
 				}
 			}
 			else
@@ -1093,14 +1093,14 @@ namespace Node.DEAdapter.NodeBase.XML
 					if (val != null)
 					{
 						if (contextNode.InnerText.Equals(val))
-							bol = true;
+							meetsCondition = true;
 					}
 					else
-						bol = true;
+						meetsCondition = true;
 				}
 			}
 
-			return bol;
+			return meetsCondition;
 		}
 
 		private bool MeetsSQLCondtion(XmlNode sql, XmlNode parent)
