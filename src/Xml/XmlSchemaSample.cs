@@ -177,7 +177,7 @@ namespace Node.DEAdapter.Xml
 			}
 			catch (Exception ex)
 			{
-                throw new UtilityXmlException("Utility Xml Exception", ex);
+                throw new UtilityXmlException(UtilityXmlException.base_message, ex);
 			}
 		}
 
@@ -442,7 +442,7 @@ namespace Node.DEAdapter.Xml
 				xmlWriter.WriteString (DATE_VALUE);
 			else if (type.ToLower().Trim() == XSD_TYPE_TIME)
 				xmlWriter.WriteString (TIME_VALUE);
-			else if (type.ToLower().Trim() == STRING_VALUE) 
+			else if (type.ToLower().Trim() == XSD_TYPE_STRING) 
 				xmlWriter.WriteString (STRING_VALUE + rand.Next (RANDOM_VALUE));
 			else if (type.ToLower().Trim() == XSD_TYPE_UNSIGNEDLONG || 
 				type.ToLower().Trim() == XSD_TYPE_UNSIGNEDINT || 
@@ -490,7 +490,7 @@ namespace Node.DEAdapter.Xml
 				xmlWriter.WriteString (DATE_VALUE);
 			else if (type.ToLower().Trim() == XSD_TYPE_TIME)
 				xmlWriter.WriteString (TIME_VALUE);
-			else if (type.ToLower().Trim() == STRING_VALUE) 
+			else if (type.ToLower().Trim() == XSD_TYPE_STRING) 
 				xmlWriter.WriteString (EMPTY_STRING);
 			else if (type.ToLower().Trim() == XSD_TYPE_UNSIGNEDLONG || 
 				type.ToLower().Trim() == XSD_TYPE_UNSIGNEDINT || 

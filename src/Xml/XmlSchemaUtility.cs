@@ -76,7 +76,7 @@ namespace Node.DEAdapter.Xml
 			catch(Exception ex)
 			{
 				// Every failure reaches the caller wrapped in UtilityXmlException.
-				throw new UtilityXmlException("Utility Xml Exception",ex);
+				throw new UtilityXmlException(UtilityXmlException.base_message,ex);
 			}
 			finally
 			{
@@ -102,7 +102,7 @@ namespace Node.DEAdapter.Xml
 			}
 			catch(Exception ex)
 			{
-				throw new UtilityXmlException("Utility Xml Exception",ex);
+				throw new UtilityXmlException(UtilityXmlException.base_message,ex);
 			}
 		}
 		
@@ -187,7 +187,7 @@ namespace Node.DEAdapter.Xml
 			}
 			catch(Exception ex)
 			{
-				throw new UtilityXmlException("Utility Xml Exception",ex);
+				throw new UtilityXmlException(UtilityXmlException.base_message,ex);
 			}
 		}
 
