@@ -426,7 +426,7 @@ namespace Node.DEAdapter
 		public DataSet TransformXml( string tableName, string xsltName )
 		{         
 			DataSet newDataSet = null;			
-			DataTable tableMatadata = new DataTable();
+			DataTable tableMetadata = null;
 			
 			try
 			{
@@ -449,10 +449,8 @@ namespace Node.DEAdapter
 
 				XmlDocument intermediateXml = new XmlDocument();
 				string tempXml = "";
-				string xsltText ="";
-				// This holds the stylesheet text taken from the transformer record, and it is
-				// handed to Transform.
-				xsltText = xslt.TransformerXSLT;
+				// The stylesheet text taken from the transformer record is handed to Transform.
+				string xsltText = xslt.TransformerXSLT;
 					try
 					{
 						tempXml = translator.Transform(sourceDoc,
@@ -491,7 +489,7 @@ namespace Node.DEAdapter
 					else
 						newDataSet = DBA.GetTableSchema(tableName);
 	     
-					tableMatadata = DBA.GetTableColumnSchema(tableName);
+					tableMetadata = DBA.GetTableColumnSchema(tableName);
 	     
 					// Only the first row element's name is checked, and the check against
 					// tableName is case-sensitive, unlike the ToUpper test above.
@@ -532,7 +530,7 @@ namespace Node.DEAdapter
 								if ( dataRow[i].Table.Columns[columnName].DataType
 									== System.Type.GetType("System.String" ) )
 								{
-									size = DBA.getColumnSize( tableMatadata, columnName );
+									size = DBA.getColumnSize( tableMetadata, columnName );
 
 									if (( size != 9999 ) && ( fieldChildNode.InnerText.Length > size))
 										dataRow[i][columnName]= fieldChildNode.InnerText.Substring( 0, size );

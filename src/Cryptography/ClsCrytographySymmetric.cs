@@ -148,13 +148,11 @@ namespace Node.DEAdapter.Cryptography
             // Length of array
             if (mobjCryptoService.LegalKeySizes.Length > 0)
             {
-                int moreSize = 0;
                 int keySize = mobjCryptoService.LegalKeySizes[0].MinSize;
                 // The size grows by the legal step up to the largest legal size, where a longer
                 // key is cut.
                 while (Key.Length * 8 > keySize && keySize < mobjCryptoService.LegalKeySizes[0].MaxSize)
                 {
-                    moreSize = keySize;
                     keySize += mobjCryptoService.LegalKeySizes[0].SkipSize;
                 }
                 sTemp = Key.PadRight(keySize / 8, ' ').Substring(0, keySize / 8);

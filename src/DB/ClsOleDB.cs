@@ -912,12 +912,10 @@ namespace Node.DEAdapter.DB
 		/// </summary>
 		protected string EftGetInsertCommand(DataRow aRow)
 		{
-			DataSet ds = new DataSet();
 			if(eftDataAdapter.InsertCommand.Parameters!=null)
 				eftDataAdapter.InsertCommand.Parameters.Clear();
 			if(eftRealTableName=="")
 				return "";
-			int colCount = aRow.Table.Columns.Count;
 			string com = "INSERT INTO " + eftRealTableName + "(";
 			string values = "";
 			// A null eftSelCols, which happens when the schema load failed, throws here.
@@ -940,7 +938,6 @@ namespace Node.DEAdapter.DB
 		}
 		protected string EftGetUpdateCommand(DataRow aRow)
 		{
-			DataSet ds = new DataSet();
 			if(eftDataAdapter.UpdateCommand.Parameters!=null)
 				eftDataAdapter.UpdateCommand.Parameters.Clear();
 			if(eftRealTableName=="")
@@ -948,7 +945,6 @@ namespace Node.DEAdapter.DB
 			DataColumn[] priCols = aRow.Table.PrimaryKey;
 			if(priCols.Length<1)
 				throw new Exception(aRow.Table.TableName + " does not have any primary key.");
-			int colCount = aRow.Table.Columns.Count;
 			string com = "UPDATE " + eftRealTableName + " SET ";
 			for(int j=0;j<eftSelCols.Length;j++)
 			{
@@ -990,7 +986,6 @@ namespace Node.DEAdapter.DB
 		}
 		protected string EftGetDeleteCommand(DataRow aRow)
 		{
-			DataSet ds = new DataSet();
 			if(eftDataAdapter.DeleteCommand.Parameters!=null)
 				eftDataAdapter.DeleteCommand.Parameters.Clear();
 			if(eftRealTableName=="")
@@ -998,7 +993,6 @@ namespace Node.DEAdapter.DB
 			DataColumn[] priCols = aRow.Table.PrimaryKey;
 			if(priCols.Length<1)
 				throw new Exception(aRow.Table.TableName + " does not have any primary key.");
-			int colCount = aRow.Table.Columns.Count;
 			string com = "DELETE FROM " + eftRealTableName + " " + eftWhereTxt;
 			string seconedSql = com;
 			if(eftWhereTxt=="")

@@ -951,7 +951,6 @@ namespace Node.DEAdapter.DB
 		/// <returns>Insert语句</returns>
 		protected string EftGetInsertCommand(DataRow aRow)
 		{
-			DataSet ds=new DataSet();
 			if(eftDataAdapter.InsertCommand==null)
 				eftDataAdapter.InsertCommand=new OracleCommand();
 			if(eftDataAdapter.InsertCommand.Parameters!=null)
@@ -988,7 +987,6 @@ namespace Node.DEAdapter.DB
 		/// <returns>Update语句</returns>
 		protected string EftGetUpdateCommand(DataRow aRow)
 		{
-			DataSet ds=new DataSet();
 			if(eftDataAdapter.UpdateCommand==null)
 				eftDataAdapter.UpdateCommand=new OracleCommand();
 			if(eftDataAdapter.UpdateCommand.Parameters!=null)
@@ -1030,7 +1028,6 @@ namespace Node.DEAdapter.DB
 		/// <returns>Delete语句</returns>
 		protected string EftGetDeleteCommand(DataTable aTable,DataRow aRow)
 		{
-			DataSet ds=new DataSet();
 			if(eftDataAdapter.DeleteCommand==null)
 				eftDataAdapter.DeleteCommand=new OracleCommand();
 			if(eftDataAdapter.DeleteCommand.Parameters!=null)

@@ -83,12 +83,11 @@ namespace Node.DEAdapter.IO
 					retFlag = false;
 				}
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
 				retFlag = false;
 				// Errors are swallowed because logging failures must not break the caller. Only
 				// the false result reports them.
-				String x = e.ToString();
 			}
 			finally
 			{

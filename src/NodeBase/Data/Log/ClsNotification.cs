@@ -42,8 +42,6 @@ namespace Node.DEAdapter.NodeBase.Data.Log
 
 				DataRow nRow = xDataSet.Tables["tblNodeNotification"].NewRow();
 				xDataSet.Tables["tblNodeNotification"].Rows.Add(nRow);
-				string id = Guid.NewGuid().ToString();
-				string dtm = DateTime.Now.ToString(); 
 
 				nRow["vchTransID"] = transid;
 				nRow["iSubID"] = index;
