@@ -335,7 +335,7 @@ namespace Node.DEAdapter.NodeBase.XML
 						for(int j = 0; j < existing.Length; j++)
 						{
 							endElementsCurrent[j] = existing[j];
-							endElements[j] = (XmlNode)endElementsCurrent[j].CloneNode(true);
+							endElements[j] = endElementsCurrent[j].CloneNode(true);
 						}
 					}
 					// not the first instance in a map so make new copiesx of the original map element
@@ -344,7 +344,7 @@ namespace Node.DEAdapter.NodeBase.XML
 						endElementsCurrent = new XmlNode[endElements.Length];
 						for(int j = 0; j < endElements.Length; j++)
 						{
-							endElementsCurrent[j] = (XmlNode)endElements[j].CloneNode(true);
+							endElementsCurrent[j] = endElements[j].CloneNode(true);
 							existing[j].ParentNode.AppendChild(endElementsCurrent[j]);
 						}
 					}
@@ -822,9 +822,8 @@ namespace Node.DEAdapter.NodeBase.XML
 				if(ifNode != null)
 				{
 					XmlNodeList drops = ifNode.SelectNodes("Drop");
-					foreach(XmlNode obj in drops)
+					foreach(XmlNode drop in drops)
 					{
-						XmlNode drop = (XmlNode)obj;
 						XmlNode dropElem = ParseXPath(drop.InnerText, parent);
 						if(dropElem != null)
 						{
@@ -840,9 +839,8 @@ namespace Node.DEAdapter.NodeBase.XML
 				foreach (XmlNode elseIf in elseIfs)
 				{
 					XmlNodeList drops = elseIf.SelectNodes("Drop");
-					foreach(XmlNode obj in drops)
+					foreach(XmlNode drop in drops)
 					{
-						XmlNode drop = (XmlNode)obj;
 						XmlNode dropElem = ParseXPath(drop.InnerText, parent);
 						if(dropElem != null)
 						{
@@ -924,16 +922,14 @@ namespace Node.DEAdapter.NodeBase.XML
 				}
 			}
 
-			foreach(XmlNode obj in toDrops)
+			foreach(XmlNode toDrop in toDrops)
 			{
-				XmlNode toDrop = (XmlNode)obj;
 				XmlAttribute toDropId = toDrop.Attributes["id"];
 				if(idNotDrop == null || (!toDropId.Value.Equals(idNotDrop)))
 				{
 					XmlNodeList drops = toDrop.SelectNodes("Drop");
-					foreach(XmlNode o in drops)
+					foreach(XmlNode drop in drops)
 					{
-						XmlNode drop = (XmlNode)o;
 						XmlNode dropElem = ParseXPath(drop.InnerText, parent);
 						if(dropElem != null)
 						{
@@ -950,9 +946,8 @@ namespace Node.DEAdapter.NodeBase.XML
 			if(toDrop1 != null)
 			{
 				XmlNodeList drops = toDrop1.SelectNodes("Drop");
-				foreach(XmlNode o in drops)
+				foreach(XmlNode drop in drops)
 				{
-					XmlNode drop = (XmlNode)o;
 					XmlNode dropElem = ParseXPath(drop.InnerText, parent);
 					if(dropElem != null)
 					{
@@ -966,9 +961,8 @@ namespace Node.DEAdapter.NodeBase.XML
 			if(toDrop2 != null)
 			{
 				XmlNodeList drops = toDrop2.SelectNodes("Drop");
-				foreach(XmlNode o in drops)
+				foreach(XmlNode drop in drops)
 				{
-					XmlNode drop = (XmlNode)o;
 					XmlNode dropElem = ParseXPath(drop.InnerText, parent);
 					if(dropElem != null)
 					{

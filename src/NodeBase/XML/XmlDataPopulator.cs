@@ -269,8 +269,7 @@ namespace Node.DEAdapter.NodeBase.XML
             XmlNode SQL = mapping.SelectSingleNode("SQL");
 			if (xmlInstanceRootList != null && SQL != null)
 			{
-				XmlNodeList[] instanceRootList = null;
-				instanceRootList = new XmlNodeList[xmlInstanceRootList.Count];
+				XmlNodeList[] instanceRootList = new XmlNodeList[xmlInstanceRootList.Count];
 				for (int i = 0; i < xmlInstanceRootList.Count; i++)
 					instanceRootList[i] = xmlInstanceRoot.SelectNodes(xmlInstanceRootList.Item(i).InnerText, namespaceMgr);
 				XmlAttribute mandatory = mapping.Attributes["mandatory"];
@@ -295,14 +294,12 @@ namespace Node.DEAdapter.NodeBase.XML
 						if (alternate != null)
 						{
 							XmlNodeList next = mapping.SelectNodes("Mapping");
-							foreach(XmlNode node1 in next)
+							foreach(XmlNode childMapping in next)
 							{
-								XmlNode firstNode = node1;
 								XmlNodeList nextMappings = xmlInstanceRoot.SelectNodes(alternate.Value, namespaceMgr);
 								foreach (XmlNode mappingNode in nextMappings)
 								{
-									XmlNode altxmlInstanceRoot = mappingNode;
-									ParseMapping(firstNode, altxmlInstanceRoot);
+									ParseMapping(childMapping, mappingNode);
 								}
 							}
 						}
@@ -418,20 +415,19 @@ namespace Node.DEAdapter.NodeBase.XML
 							}
 
 							XmlNodeList next = mapping.SelectNodes("Mapping");
-							foreach(XmlNode node1 in next)
+							foreach(XmlNode childMapping in next)
 							{
-								XmlNode firstNode = node1;
 								XmlNode xmlInstanceRootNode = instanceRoots[0];
-								XmlAttribute which = firstNode.Attributes["index"];
+								XmlAttribute which = childMapping.Attributes["index"];
 								if (which != null)
 								{
                                     int idx = Int32.Parse(which.Value);
                                     if (idx < instanceRoots.Length)
                                         xmlInstanceRootNode = instanceRoots[idx];
 								}
-                                XmlAttribute OnlyInsert = firstNode.Attributes["onlyInsert"];
+                                XmlAttribute OnlyInsert = childMapping.Attributes["onlyInsert"];
                                 if (OnlyInsert == null || !OnlyInsert.Value.Equals("true"))
-                                    ParseMapping(firstNode, xmlInstanceRootNode);
+                                    ParseMapping(childMapping, xmlInstanceRootNode);
 							}
 
 							if (keysForDR != null)
@@ -454,8 +450,7 @@ namespace Node.DEAdapter.NodeBase.XML
 						bool meetsCondition = true;
 						foreach (XmlNode rootNode in instanceRoots)
 						{
-							XmlNode xmlInstanceRootNode = rootNode;
-							if (!MeetsSQLCondtion(SQL, xmlInstanceRootNode))
+							if (!MeetsSQLCondtion(SQL, rootNode))
 							{
 								meetsCondition = false;
 								break;
@@ -531,18 +526,17 @@ namespace Node.DEAdapter.NodeBase.XML
 
 
 						XmlNodeList next = mapping.SelectNodes("Mapping");
-						foreach(XmlNode node1 in next)
+						foreach(XmlNode childMapping in next)
 						{
-							XmlNode firstNode = node1;
 							XmlNode xmlInstanceRootNode = instanceRoots[0];
-							XmlAttribute which = firstNode.Attributes["index"];
+							XmlAttribute which = childMapping.Attributes["index"];
 							if (which != null)
 							{
                                 int idx = Int32.Parse(which.Value);
                                 if (idx < instanceRoots.Length)
                                     xmlInstanceRootNode = instanceRoots[idx];
 							}
-							ParseMapping(firstNode, xmlInstanceRootNode);
+							ParseMapping(childMapping, xmlInstanceRootNode);
 						}
 
 						if (keysForDR != null)
