@@ -20,7 +20,7 @@ namespace Node.DEAdapter.DB
 
 		private string eftStrSource;
 		private OleDbConnection eftConn;
-		private OleDbDataReader eftSqlDataReader;
+		private OleDbDataReader eftDataReader;
 		private OleDbCommandBuilder eftCommandBuilder;
 		private OleDbDataAdapter eftDataAdapter;
 
@@ -257,8 +257,8 @@ namespace Node.DEAdapter.DB
 					EftOpen();
 				// Only one open reader per connection is allowed, so the previous reader is closed
 				// first.
-				if (eftSqlDataReader!=null)
-					eftSqlDataReader.Close();
+				if (eftDataReader!=null)
+					eftDataReader.Close();
 				// Closing a reader opened with CloseConnection closed the connection too.
 				if(eftConn.State == ConnectionState.Closed)
 					eftConn.Open();
@@ -266,17 +266,17 @@ namespace Node.DEAdapter.DB
 				if(bInTranscation)
 					cmd.Transaction = eftTx;
 				if(keepConnectWhenReaderClose || bInTranscation)
-					eftSqlDataReader = cmd.ExecuteReader(CommandBehavior.KeyInfo);
+					eftDataReader = cmd.ExecuteReader(CommandBehavior.KeyInfo);
 				else
-					eftSqlDataReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+					eftDataReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
 			}
 			catch(Exception e)
 			{
 				// Null signals failure to the caller.
-				eftSqlDataReader = null;
+				eftDataReader = null;
 				EftLogException(e.ToString());
 			}
-			return eftSqlDataReader;
+			return eftDataReader;
 		}
 		/// <summary>
 		/// Returns the command parameters so the caller can read output and return values; returns
@@ -494,8 +494,8 @@ namespace Node.DEAdapter.DB
 				if(!bInTranscation)
 					Close();
 				EftOpen();
-				if (eftSqlDataReader!=null)
-					eftSqlDataReader.Close();
+				if (eftDataReader!=null)
+					eftDataReader.Close();
 				OleDbCommand cmd = new OleDbCommand(procedureName,eftConn);
 				if(bInTranscation)
 					cmd.Transaction = eftTx;
@@ -503,8 +503,8 @@ namespace Node.DEAdapter.DB
 				foreach(OleDbParameter parm in parameterCollection)
 					cmd.Parameters.Add((OleDbParameter)((ICloneable)parm).Clone());
 
-				eftSqlDataReader = EftCallPorcedureReader(cmd,keepConnectWhenReaderClose);
-				return 	eftSqlDataReader;
+				eftDataReader = EftCallPorcedureReader(cmd,keepConnectWhenReaderClose);
+				return 	eftDataReader;
 			}
 			catch(Exception e)
 			{
@@ -527,8 +527,8 @@ namespace Node.DEAdapter.DB
 				if(!bInTranscation)
 					Close();
 				EftOpen();
-				if (eftSqlDataReader!=null)
-					eftSqlDataReader.Close();
+				if (eftDataReader!=null)
+					eftDataReader.Close();
 				OleDbCommand cmd = new OleDbCommand(procedureName,eftConn);
 				if(bInTranscation)
 					cmd.Transaction = eftTx;
@@ -542,8 +542,8 @@ namespace Node.DEAdapter.DB
 					cmd.Parameters[parmCounter].Value=value;
 					parmCounter++;
 				}
-				eftSqlDataReader = EftCallPorcedureReader(cmd,keepConnectWhenReaderClose);
-				return 	eftSqlDataReader;
+				eftDataReader = EftCallPorcedureReader(cmd,keepConnectWhenReaderClose);
+				return 	eftDataReader;
 			}
 			catch(Exception e)
 			{
@@ -570,10 +570,10 @@ namespace Node.DEAdapter.DB
 					eftConn.Close();
 					eftConn = null;
 				}
-				if(eftSqlDataReader!=null)
+				if(eftDataReader!=null)
 				{
-					eftSqlDataReader.Close();
-					eftSqlDataReader = null;
+					eftDataReader.Close();
+					eftDataReader = null;
 				}
 			}
 			catch(Exception e)
@@ -584,9 +584,9 @@ namespace Node.DEAdapter.DB
 				if(eftConn!=null)
 					eftConn.Close();
 				eftConn = null;
-				if(eftSqlDataReader!=null)
-					eftSqlDataReader.Close();
-				eftSqlDataReader = null;
+				if(eftDataReader!=null)
+					eftDataReader.Close();
+				eftDataReader = null;
 				EftLogException(e.ToString());
 			}
 		}
@@ -666,7 +666,6 @@ namespace Node.DEAdapter.DB
 				}
 
 				DataRow[] changedrows = null;
-				DataRow aRow;
 				DataTable aTable;
 				// GetChanges returns copies; AcceptChanges on the original table after writing
 				// keeps a later update from resending these rows.
@@ -674,9 +673,8 @@ namespace Node.DEAdapter.DB
 				{
 					changedrows = dataSet.Tables[tableName].GetChanges(DataRowState.Added).Select();
 					eftDataAdapter.InsertCommand.Connection = eftConn;
-					foreach (DataRow tmparow in changedrows)
+					foreach (DataRow aRow in changedrows)
 					{
-						aRow = tmparow;
 						errorSql = EftGetInsertCommand(aRow);
                         eftDataAdapter.InsertCommand.CommandText = errorSql;
 						if(eftConn.State ==ConnectionState.Closed)
@@ -695,9 +693,8 @@ namespace Node.DEAdapter.DB
 						{
 							changedrows = dataSet.Tables[tableName].GetChanges(DataRowState.Modified).Select();
 							eftDataAdapter.UpdateCommand.Connection = eftConn;
-							foreach (DataRow tmparow in changedrows)
+							foreach (DataRow aRow in changedrows)
 							{
-								aRow = tmparow;
 								errorSql = EftGetUpdateCommand(aRow);
                                 eftDataAdapter.UpdateCommand.CommandText = errorSql;
 								if(eftConn.State ==ConnectionState.Closed)
@@ -709,9 +706,8 @@ namespace Node.DEAdapter.DB
 						{
 							aTable = dataSet.Tables[tableName].GetChanges(DataRowState.Deleted);
 							eftDataAdapter.DeleteCommand.Connection = eftConn;
-							foreach (DataRow tmparow in aTable.Rows)
+							foreach (DataRow aRow in aTable.Rows)
 							{
-								aRow = tmparow;
 								// A deleted row's values cannot be read; RejectChanges restores
 								// them so the key values can be bound, and Delete marks the row
 								// deleted again.
